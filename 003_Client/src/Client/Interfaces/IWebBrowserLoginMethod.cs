@@ -1,0 +1,9 @@
+using Daldevel.RemoteDesktopManager;
+
+namespace Client.Interfaces
+{
+    public interface IWebBrowserLoginMethod
+    {
+        void SetControlStates(WebBrowserAuthenticationMode mode);
+    }
+}
