@@ -219,7 +219,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 				var u = new Uri(uri);
 				if (u.HostNameType == UriHostNameType.Unknown)
 				{
-					return BusinessManager.HelperService.ExtractPort(uri);
+					return Kernel.HelperService.ExtractPort(uri);
 				}
 				else
 				{
@@ -233,7 +233,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 			{
 			}
 
-			return BusinessManager.HelperService.ExtractPort(uri);
+			return Kernel.HelperService.ExtractPort(uri);
 		}
 
 		private static string GetRegexHost(Connection connection)

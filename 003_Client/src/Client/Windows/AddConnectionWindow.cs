@@ -9,7 +9,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.Utils;
 using Gtk;
-using static Daldevel.RemoteDesktopManager.Kernel;
+using Daldevel.RemoteDesktopManager.Kernel;
 using Action = System.Action;
 
 namespace Client.Windows

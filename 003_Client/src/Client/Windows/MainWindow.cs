@@ -15,7 +15,9 @@ using Gdk;
 using Gtk;
 using Window = Gtk.Window;
 using LayoutManager = Daldevel.RemoteDesktopManager.Services.Managers.LayoutManager;
+using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 using Client.Interfaces;
+using Daldevel.RemoteDesktopManager;
 
 namespace Client.Windows
 {

@@ -30,9 +30,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                     DataSourceSettings s = null;
 
-                    if (BusinessManager.DataSourceService != null)
+                    if (Kernel.DataSourceService.DataSourceSettings != null)
                     {
-                        s = BusinessManager.DataSourceService.DataSourceSettings;
+                        s = Kernel.DataSourceService.DataSourceSettings;
                     }
                     if (s == null)
                     {

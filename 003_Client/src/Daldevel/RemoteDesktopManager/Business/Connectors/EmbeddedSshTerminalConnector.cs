@@ -240,7 +240,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 
                         if (!string.IsNullOrEmpty(connection.Terminal.ProxyCredentialConnectionID))
                         {
-                            var credentials = BusinessManager.ConnectionService.GetCredentialResolved(connection, connection.Terminal.ProxyCredentialConnectionID, CredentialRepositoryDestination.Proxy);
+                            var credentials = RemoteDesktopManager.Kernel.ConnectionService.GetCredentialResolved(connection, connection.Terminal.ProxyCredentialConnectionID, CredentialRepositoryDestination.Proxy);
                             if (credentials != null)
                             {
                                 terminal.ProxyUser = credentials.UserName;

@@ -1,0 +1,15 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum ViewMode
+    {
+        Vault,
+        MyVault,
+        Private = MyVault,
+        Sessions,
+        Favorites
+    }
+
+    public enum WebBrowserAuthenticationMode
+    {
+    }
+}
