@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 using Daldevel.RemoteDesktopManager.Business;
 using Xunit;
 
@@ -6,13 +7,68 @@ namespace RemoteDesktopManager.Tests
 {
     public class CsvTests
     {
-        [Fact]
-        public void LoadFromString_SplitsQuotedSeparators()
+        public class Host
         {
-            var csv = Csv.LoadFromString("Name,Host\n\"web, prod\",10.0.0.1\n", true);
+            public string Name { get; set; }
 
-            Assert.Equal(new[] { "Name", "Host" }, csv.Header);
-            Assert.Equal(new[] { "web, prod", "10.0.0.1" }, csv.Rows[0].Values);
+            public int Port { get; set; }
+        }
+
+        [Fact]
+        public void LoadFromFile_ReadsHeaderAndRows_AndMapsThemToObjects()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "hosts.csv");
+            File.WriteAllText(file, "Name,Port\r\nweb,8080\r\ndb,5432\r\n", new UTF8Encoding(true));
+
+            var csv = Csv.LoadFromFile(file, true);
+            var hosts = CsvMapper.Build<Host>(csv, new[] { new CsvMapping("Name", 0), new CsvMapping("Port", 1, (value, property) => int.Parse(value)) });
+
+            Assert.Equal(new[] { "Name", "Port" }, csv.Header);
+            Assert.Equal(2, hosts.Length);
+            Assert.Equal("web", hosts[0].Name);
+            Assert.Equal(5432, hosts[1].Port);
+        }
+
+        [Fact]
+        public void LoadFromFile_MissingFile_GivesNull()
+        {
+            Assert.Null(Csv.LoadFromFile(Path.Combine(Path.GetTempPath(), "no-such-file.csv"), true));
+        }
+
+        [Fact]
+        public void LoadFromString_HandlesQuotedSeparatorsDoubledQuotesAndLineBreaks()
+        {
+            var csv = Csv.LoadFromString("\"web, prod\",\"say \"\"hi\"\"\",\"line 1\nline 2\"\nlast,\"a \"\"b\"\"\",x\n", false);
+
+            Assert.Equal(new[] { "web, prod", "say \"hi\"", "line 1\nline 2" }, csv.Rows[0].Values);
+            Assert.Equal(new[] { "last", "a \"b\"", "x" }, csv.Rows[1].Values);
+        }
+
+        [Fact]
+        public void LoadFromString_WithCustomEscapeCharacter_KeepsEscapedQuotes()
+        {
+            var csv = Csv.LoadFromString("1,\"say \\\"hi\\\", ok\",2", false, ',', '\\');
+
+            Assert.Equal(new[] { "1", "say \"hi\", ok", "2" }, csv.Rows[0].Values);
+        }
+
+        [Fact]
+        public void WriteCsvItems_QuotesOnlyWhatNeedsIt()
+        {
+            Assert.Equal("plain,\"a,b\",\"say \"\"hi\"\"\",\"two\nlines\",", Csv.WriteCsvItems(new[] { "plain", "a,b", "say \"hi\"", "two\nlines", null }));
+            Assert.Equal("\"plain\"", Csv.WriteCsvItem("plain", true));
+        }
+
+        [Fact]
+        public void ToString_WritesHeaderAndRowsThatReadBack()
+        {
+            var csv = new Csv();
+            csv.SetHeader(new[] { "Name", "Note" });
+            csv.AddRow(new[] { "web", "a, \"b\"" });
+
+            var read = Csv.LoadFromString(csv.ToString(), true);
+
+            Assert.Equal(new[] { "web", "a, \"b\"" }, read.Rows[0].Values);
         }
     }
 }

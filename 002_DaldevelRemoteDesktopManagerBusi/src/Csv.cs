@@ -75,7 +75,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             do
             {
-                temp += reader.ReadLine();
+                temp = temp == null ? reader.ReadLine() : temp + "\n" + reader.ReadLine();
                 count = CountQuote(temp, escapeCharacter);
             }
             while (count != 0 && (count % 2) != 0 && !reader.EndOfStream);
@@ -257,7 +257,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 				}
 			}
 
-			items.Add(StringUtils.RemoveQuotes(buffer.Trim()));
+			items.Add(RemoveEscape(StringUtils.RemoveQuotes(buffer.Trim()), escapeCharacter));
 
 			return items.ToArray();
 		}
