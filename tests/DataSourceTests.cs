@@ -16,7 +16,7 @@ namespace RemoteDesktopManager.Tests
 {
     public class DataSourceTests
     {
-        public static Connection Save(string name, ConnectionType type, string group, ConnectionDataSourceDestination destination = ConnectionDataSourceDestination.Data)
+        internal static Connection Save(string name, ConnectionType type, string group, ConnectionDataSourceDestination destination = ConnectionDataSourceDestination.Data)
         {
             var connection = ConnectionService.CreateConnectionInstance(type, destination == ConnectionDataSourceDestination.Private);
             connection.Name = name;
@@ -28,7 +28,7 @@ namespace RemoteDesktopManager.Tests
         /// <summary>
         /// Folders two deep (one without a folder entry), entries in the root and in folders, a sub connection and a private entry.
         /// </summary>
-        public static void SaveSampleVault()
+        internal static void SaveSampleVault()
         {
             Save("Servers", ConnectionType.Group, "Servers");
             Save("Linux", ConnectionType.Group, "Servers\\Linux");
