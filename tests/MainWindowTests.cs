@@ -74,6 +74,26 @@ namespace RemoteDesktopManager.Tests
         }
 
         [Fact]
+        public void SearchBox_FiltersAfterTheTimer_OrOnEnterWhenTheOptionIsSet()
+        {
+            var window = Start();
+            var search = TestEnvironment.FindAll<SearchEntry>(window).Single();
+
+            search.Text = "db";
+            TestEnvironment.Pump(800);
+            Assert.Equal("   db01", Rows((TreeView)window.TreeSource).Last());
+
+            OptionManager.Options.FilterTreeListOnlyOnEnterKeySearchOption = true;
+            search.Text = "web";
+            TestEnvironment.Pump(800);
+            Assert.Equal("   db01", Rows((TreeView)window.TreeSource).Last());
+
+            search.Activate();
+            Assert.Equal("   web01", Rows((TreeView)window.TreeSource).Last());
+            window.Destroy();
+        }
+
+        [Fact]
         public void FilterOptions_SubConnectionsAndFavorites()
         {
             var window = Start();

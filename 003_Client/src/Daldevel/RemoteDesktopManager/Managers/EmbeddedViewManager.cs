@@ -30,7 +30,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void RefreshDashboard(IMainForm mainForm)
         {
-            dashboard?.ShowConnection(mainForm?.CurrentConnectionWithGroup);
+            dashboard?.ShowConnection(mainForm?.TreeSource?.IsConnectionRootSelected == true ? null : mainForm?.CurrentConnectionWithGroup);
         }
 
         public static void SetControlStates()
