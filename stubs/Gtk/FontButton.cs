@@ -33,6 +33,16 @@ namespace Gtk
         }
 
         /// <summary>
+        /// The user chose a font ("font-set" in .ui files).
+        /// </summary>
+        [GLib.Signal("font-set")]
+        public event EventHandler FontSet
+        {
+            add { AddSignalHandler("font-set", value); }
+            remove { RemoveSignalHandler("font-set", value); }
+        }
+
+        /// <summary>
         /// Makes the GtkFontButton of .ui files wrapped by this class.
         /// </summary>
         public static void Register()
