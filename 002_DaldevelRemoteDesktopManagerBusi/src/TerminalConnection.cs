@@ -92,7 +92,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public DefaultBoolean ResetScrollOnDisplay { get; set; }
         public int MaxScrollbackLines { get; set; }
-        public string ExpectedPasswordPrompt { get; set; }
+        public string ExpectedPasswordPrompt { get; set; } = string.Empty;
         public string Font { get; set; }
         public int FontSize { get; set; }
         public TerminalColorMode ColorMode { get; set; }
@@ -123,8 +123,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool UseX11Forwarding { get; set; }
         public X11AuthenticationProtocol X11Protocol { get; set; }
-        public string X11DisplayLocation { get; set; }
-        public string X11AuthorityFilePath { get; set; }
+        public string X11DisplayLocation { get; set; } = string.Empty;
+        public string X11AuthorityFilePath { get; set; } = string.Empty;
 
         #endregion
 
