@@ -46,7 +46,7 @@ namespace Client.Helpers
 
             if (widget is Container container)
             {
-                foreach (var child in container.AllChildren.OfType<Widget>())
+                foreach (var child in container.Children)
                 {
                     Translate(child);
                 }
