@@ -81,7 +81,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string CredentialDynamicDescription { get; set; }
 
-        public string CredentialPrivateVaultSearchString { get; set; }
+        public string CredentialPrivateVaultSearchString { get; set; } = string.Empty;
 
         public CredentialInheritedMode CredentialInheritedMode { get; set; }
 

@@ -194,11 +194,11 @@ namespace Daldevel.RemoteDesktopManager.Business
         public GroupConnectionType GroupType { get; set; }
         public string ConnectionSubType { get; set; }
         public bool AllowAddEntryInGroup { get; set; }
-        public string Host { get; set; }
-        public string IP { get; set; }
-        public string UserName { get; set; }
-        public string Password { get; set; }
-        public string Domain { get; set; }
+        public string Host { get; set; } = string.Empty;
+        public string IP { get; set; } = string.Empty;
+        public string UserName { get; set; } = string.Empty;
+        public string Password { get; set; } = string.Empty;
+        public string Domain { get; set; } = string.Empty;
     }
 
     [Serializable]

@@ -53,9 +53,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
     [Serializable]
     public class UserSettings
     {
-        public string CyberArkUsername { get; set; }
+        public string CyberArkUsername { get; set; } = string.Empty;
 
-        public string CyberArkPassword { get; set; }
+        public string CyberArkPassword { get; set; } = string.Empty;
 
         /// <summary>
         /// The user's own credentials ("my personal credentials").

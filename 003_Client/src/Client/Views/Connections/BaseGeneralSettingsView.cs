@@ -46,6 +46,15 @@ namespace Client.Views.Connections
 
         protected Connection Connection { get; }
 
+        /// <summary>
+        /// Shows its fields once added to the settings window (they are built in code, hidden).
+        /// </summary>
+        protected override void OnParentSet(Widget previousParent)
+        {
+            base.OnParentSet(previousParent);
+            ShowAll();
+        }
+
         public bool Save()
         {
             var name = txtName.Text.Trim();

@@ -13,6 +13,15 @@ namespace Client.Views.Connections
         {
             BorderWidth = 12;
         }
+
+        /// <summary>
+        /// Shows its fields once added to the settings window (they are built in code, hidden).
+        /// </summary>
+        protected override void OnParentSet(Widget previousParent)
+        {
+            base.OnParentSet(previousParent);
+            ShowAll();
+        }
     }
 
     public class ConnectionUserInterfaceSettingsView : ConnectionTabSettingsView

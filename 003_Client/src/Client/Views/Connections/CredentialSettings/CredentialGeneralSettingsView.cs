@@ -35,6 +35,7 @@ namespace Client.Views.Connections.CredentialSettings
             txtApiID = Add(0, Daldevel.RemoteDesktopManager.Properties.UIResources.lblApiID, connection.Credentials.APIID, true);
             txtApiKey = Add(1, Daldevel.RemoteDesktopManager.Properties.UIResources.lblApiKey, connection.Credentials.APIKey, false);
             txtUrl = Add(2, Daldevel.RemoteDesktopManager.Properties.UIResources.lblUrl, connection.Credentials.APIUrl, true);
+            ShowAll();
         }
 
         public bool Save()

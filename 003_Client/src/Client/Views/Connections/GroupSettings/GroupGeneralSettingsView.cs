@@ -505,7 +505,7 @@ namespace Client.Views.Connections.GroupSettings
 
             foreach (var cnGroup in cnGroups)
             {
-                var iter = (this.cbFolderList.Model as Gtk.ListStore)?.AppendValues() ?? Gtk.TreeIter.Zero;
+                var iter = (this.cbFolderList.Model as Gtk.ListStore)?.AppendValues(cnGroup) ?? Gtk.TreeIter.Zero;
                 if (cnGroup == this.Connection.Group)
                 {
                     this.cbFolderList.SetActiveIter(iter);

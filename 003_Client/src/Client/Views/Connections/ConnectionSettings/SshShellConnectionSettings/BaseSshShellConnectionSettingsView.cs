@@ -25,6 +25,15 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
 
         public abstract bool Save(Connection connection);
 
+        /// <summary>
+        /// Shows its fields once added to the settings window (they are built in code, hidden).
+        /// </summary>
+        protected override void OnParentSet(Widget previousParent)
+        {
+            base.OnParentSet(previousParent);
+            ShowAll();
+        }
+
         protected void AddRow(string label, Widget widget)
         {
             if (grid == null)
