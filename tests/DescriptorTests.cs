@@ -35,6 +35,7 @@ namespace RemoteDesktopManager.Tests
         [Fact]
         public void ApiKeyDescriptor_CopiesTheKey_AndExportsRowsWithTheKeyMasked()
         {
+            TestEnvironment.Reset();
             var descriptor = new ApiKeyCredentialResolverConnectionTypeDescriptor();
             var connection = ApiKeyEntry();
 

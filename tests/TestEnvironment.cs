@@ -48,16 +48,40 @@ namespace RemoteDesktopManager.Tests
         {
             var pending = new Queue<Action<Dialog>>(steps);
             Window handled = null;
+            Exception error = null;
+            var handledAt = DateTime.Now;
             var timer = GLib.Timeout.Add(50, () =>
             {
-                var dialog = Window.ListToplevels().OfType<Dialog>().LastOrDefault(w => w.Visible && w.Modal && (w != handled || !handled.Visible));
-                if (dialog != null && pending.Count > 0)
+                var dialog = Window.ListToplevels().OfType<Dialog>().LastOrDefault(w => w.Visible && w.Modal);
+                if (dialog == null || (dialog == handled && DateTime.Now - handledAt < TimeSpan.FromSeconds(5)))
                 {
-                    handled = dialog;
-                    pending.Dequeue()(dialog);
+                    return true;
                 }
 
-                return pending.Count > 0;
+                handled = dialog;
+                handledAt = DateTime.Now;
+                var step = pending.Count == 0 ? null : pending.Dequeue();
+                GLib.Idle.Add(() =>
+                {
+                    try
+                    {
+                        if (step == null)
+                        {
+                            throw new InvalidOperationException("Unexpected or unanswered dialog: " + dialog.Title);
+                        }
+
+                        step(dialog);
+                    }
+                    catch (Exception e)
+                    {
+                        error = error ?? e;
+                        dialog.Respond(ResponseType.DeleteEvent);
+                    }
+
+                    return false;
+                });
+
+                return true;
             });
 
             try
@@ -66,10 +90,12 @@ namespace RemoteDesktopManager.Tests
             }
             finally
             {
-                if (pending.Count > 0)
-                {
-                    GLib.Source.Remove(timer);
-                }
+                GLib.Source.Remove(timer);
+            }
+
+            if (error != null)
+            {
+                throw new Exception("A dialog step failed", error);
             }
 
             Assert.Empty(pending);
@@ -84,7 +110,7 @@ namespace RemoteDesktopManager.Tests
 
             if (root is Container container)
             {
-                foreach (var child in container.AllChildren.OfType<Widget>().SelectMany(FindAll<T>))
+                foreach (var child in container.Children.SelectMany(FindAll<T>))
                 {
                     yield return child;
                 }

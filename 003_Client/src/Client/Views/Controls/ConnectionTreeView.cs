@@ -370,7 +370,7 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 
 		public void BeginRename()
 		{
-			Connection connection = CurrentConnection;
+			Connection connection = IsGroupSelected ? CurrentGroupConnection : CurrentConnection;
 
 			if (connection == null) return;
 			if (!SecurityManager.EnableEdit(connection)) return;
