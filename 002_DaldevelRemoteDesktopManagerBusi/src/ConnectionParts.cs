@@ -115,7 +115,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string SubmitHtmlElementName { get; set; }
         public string DomainHtmlElementName { get; set; }
         public string CustomJavaScript { get; set; }
-        public WebCustomAutoFillHtmlItem[] CustomAutoFillHtmlItems { get; set; }
+        public WebCustomAutoFillHtmlItem[] CustomAutoFillHtmlItems { get; set; } = new WebCustomAutoFillHtmlItem[0];
         public bool WebUrlUseRegularExpression { get; set; }
         public string WebRegularExpression { get; set; }
         public bool WebEnableWebBrowserExtension { get; set; }
@@ -153,7 +153,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string DomainControlId { get; set; }
         public string OTPControlId { get; set; }
         public string CustomJavaScript { get; set; }
-        public WebCustomAutoFillHtmlItem[] CustomAutoFillHtmlItems { get; set; }
+        public WebCustomAutoFillHtmlItem[] CustomAutoFillHtmlItems { get; set; } = new WebCustomAutoFillHtmlItem[0];
     }
 
     [Serializable]

@@ -1,5 +1,6 @@
 using System;
 using Client.Windows;
+using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Client
@@ -7,7 +8,8 @@ namespace Client
     public static class Program
     {
         /// <summary>
-        /// Opens the data source (asking its master key when it needs one) and shows the main window.
+        /// Opens the data source (asking its master key when it needs one), starts the browser extension link unless
+        /// the options disable it, and shows the main window; quitting stops the link.
         /// </summary>
         [STAThread]
         public static void Main(string[] args)
@@ -15,9 +17,15 @@ namespace Client
             Gtk.Application.Init();
             var options = OptionManager.Options;
             DataSourceManager.Open();
+            var linker = new HttpBrowserLinker();
+            if (!options.DisableHttpLinker)
+            {
+                linker.Start();
+            }
 
             new MainWindow().Show();
             Gtk.Application.Run();
+            linker.Stop();
         }
     }
 }
