@@ -24,12 +24,9 @@ namespace RemoteDesktopManager.Tests
         public readonly byte[] Key = new byte[32];
         public readonly string Url;
         public readonly HttpBrowserLinkerResponse Association;
-        private readonly string home = Path.Combine(Path.GetTempPath(), "rdm-linker-" + Guid.NewGuid());
 
         public LinkerFixture()
         {
-            Environment.SetEnvironmentVariable("HOME", home);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
             var socket = new TcpListener(IPAddress.Loopback, 0);
             socket.Start();
             var port = ((IPEndPoint)socket.LocalEndpoint).Port;
@@ -37,7 +34,7 @@ namespace RemoteDesktopManager.Tests
             Environment.SetEnvironmentVariable("RDM_HTTP_LINKER_PORT", port.ToString());
             Url = $"http://localhost:{port}/";
 
-            DataSourceManager.Open();
+            TestEnvironment.Reset();
             MainFormManager.CheckRegistration();
             AddWebEntry("Intranet", "https://intranet.example.test", c => { c.DataEntry.WebUserName = "alice"; c.DataEntry.WebPassword = "s3cret"; });
             AddWebEntry("Portal", "https://portal.example.test:8443");
@@ -127,7 +124,6 @@ namespace RemoteDesktopManager.Tests
         public void Dispose()
         {
             Linker.Stop();
-            Directory.Delete(home, true);
         }
     }
 

@@ -53,14 +53,14 @@ namespace Daldevel.RemoteDesktopManager.Business
     [Serializable]
     public class WebCustomAutoFillHtmlItem
     {
-        public string FormID { get; set; }
-        public string HtmlControlID { get; set; }
-        public string InputType { get; set; }
-        public string Name { get; set; }
-        public string Value { get; set; }
+        public string FormID { get; set; } = string.Empty;
+        public string HtmlControlID { get; set; } = string.Empty;
+        public string InputType { get; set; } = string.Empty;
+        public string Name { get; set; } = string.Empty;
+        public string Value { get; set; } = string.Empty;
 
         [XmlIgnore]
-        public string ResolvedValue { get; set; }
+        public string ResolvedValue { get; set; } = string.Empty;
 
         public string GetResolvedValue()
         {
@@ -102,37 +102,37 @@ namespace Daldevel.RemoteDesktopManager.Business
             set { ConnectionTypes = value?.ToList() ?? new List<DataEntryConnectionTypeInfo>(); }
         }
 
-        public string Url { get; set; }
+        public string Url { get; set; } = string.Empty;
         public bool UrlUseRegularExpression { get; set; }
-        public string RegularExpression { get; set; }
+        public string RegularExpression { get; set; } = string.Empty;
         public bool EnableWebBrowserExtension { get; set; }
         public BrowserExtensionLinkerCompareType BrowserExtensionLinkerCompareTypeAccount { get; set; }
-        public string UserName { get; set; }
-        public string Password { get; set; }
-        public string Domain { get; set; }
-        public string UsernameHtmlElementName { get; set; }
-        public string PasswordHtmlElementName { get; set; }
-        public string SubmitHtmlElementName { get; set; }
-        public string DomainHtmlElementName { get; set; }
-        public string CustomJavaScript { get; set; }
+        public string UserName { get; set; } = string.Empty;
+        public string Password { get; set; } = string.Empty;
+        public string Domain { get; set; } = string.Empty;
+        public string UsernameHtmlElementName { get; set; } = string.Empty;
+        public string PasswordHtmlElementName { get; set; } = string.Empty;
+        public string SubmitHtmlElementName { get; set; } = string.Empty;
+        public string DomainHtmlElementName { get; set; } = string.Empty;
+        public string CustomJavaScript { get; set; } = string.Empty;
         public WebCustomAutoFillHtmlItem[] CustomAutoFillHtmlItems { get; set; } = new WebCustomAutoFillHtmlItem[0];
         public bool WebUrlUseRegularExpression { get; set; }
-        public string WebRegularExpression { get; set; }
+        public string WebRegularExpression { get; set; } = string.Empty;
         public bool WebEnableWebBrowserExtension { get; set; }
         public BrowserExtensionLinkerCompareType BrowserExtensionLinkerCompareTypeWeb { get; set; }
-        public string WebUserName { get; set; }
-        public string WebPassword { get; set; }
-        public string WebDomain { get; set; }
-        public string WebUsernameHtmlElementName { get; set; }
-        public string WebPasswordHtmlElementName { get; set; }
-        public string WebSubmitHtmlElementName { get; set; }
-        public string WebDomainHtmlElementName { get; set; }
-        public string WebOTPHtmlElementName { get; set; }
-        public string CredentialConnectionID { get; set; }
-        public string CredentialConnectionGroup { get; set; }
-        public string CredentialDynamicValue { get; set; }
-        public string CredentialDynamicDescription { get; set; }
-        public string PersonalConnectionID { get; set; }
+        public string WebUserName { get; set; } = string.Empty;
+        public string WebPassword { get; set; } = string.Empty;
+        public string WebDomain { get; set; } = string.Empty;
+        public string WebUsernameHtmlElementName { get; set; } = string.Empty;
+        public string WebPasswordHtmlElementName { get; set; } = string.Empty;
+        public string WebSubmitHtmlElementName { get; set; } = string.Empty;
+        public string WebDomainHtmlElementName { get; set; } = string.Empty;
+        public string WebOTPHtmlElementName { get; set; } = string.Empty;
+        public string CredentialConnectionID { get; set; } = string.Empty;
+        public string CredentialConnectionGroup { get; set; } = string.Empty;
+        public string CredentialDynamicValue { get; set; } = string.Empty;
+        public string CredentialDynamicDescription { get; set; } = string.Empty;
+        public string PersonalConnectionID { get; set; } = string.Empty;
         public string PrivateVaultSearchString { get; set; }
     }
 
@@ -142,17 +142,17 @@ namespace Daldevel.RemoteDesktopManager.Business
     [Serializable]
     public class BaseWebConnection : IWebConnection
     {
-        public string Url { get; set; }
+        public string Url { get; set; } = string.Empty;
         public bool EnableWebBrowserExtension { get; set; }
-        public string UserName { get; set; }
-        public string Password { get; set; }
-        public string Domain { get; set; }
-        public string UserNameControlId { get; set; }
-        public string PasswordControlId { get; set; }
-        public string SubmitControlId { get; set; }
-        public string DomainControlId { get; set; }
-        public string OTPControlId { get; set; }
-        public string CustomJavaScript { get; set; }
+        public string UserName { get; set; } = string.Empty;
+        public string Password { get; set; } = string.Empty;
+        public string Domain { get; set; } = string.Empty;
+        public string UserNameControlId { get; set; } = string.Empty;
+        public string PasswordControlId { get; set; } = string.Empty;
+        public string SubmitControlId { get; set; } = string.Empty;
+        public string DomainControlId { get; set; } = string.Empty;
+        public string OTPControlId { get; set; } = string.Empty;
+        public string CustomJavaScript { get; set; } = string.Empty;
         public WebCustomAutoFillHtmlItem[] CustomAutoFillHtmlItems { get; set; } = new WebCustomAutoFillHtmlItem[0];
     }
 
@@ -160,7 +160,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     public class WebConnection : BaseWebConnection
     {
         public bool UseRegularExpression { get; set; }
-        public string RegularExpression { get; set; }
+        public string RegularExpression { get; set; } = string.Empty;
         public BrowserExtensionLinkerCompareType BrowserExtensionLinkerCompareType { get; set; }
     }
 

@@ -335,7 +335,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 					{
 						httpBrowserLinkerRequest = js.Deserialize<HttpBrowserLinkerRequest>(sr);
 					}
-					catch (JsonSerializationException e)
+					catch (JsonException e)
 					{
 						var b = System.Text.Encoding.UTF8.GetBytes(e + string.Empty);
 						resp.StatusCode = (int)HttpStatusCode.BadRequest;
