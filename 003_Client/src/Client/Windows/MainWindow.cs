@@ -670,7 +670,7 @@ namespace Client.Windows
                 }
             }
 
-            if (connectionTreeView.ConnectionTree.CurrentConnection.ID == activeSessionConnection.ID)
+            if (connectionTreeView.ConnectionTree.CurrentConnection?.ID == activeSessionConnection.ID)
                 return;
 
             if (UIManager.ViewMode == ViewMode.Vault && !activeSessionConnection.IsPrivate && isConnectionExist)
