@@ -174,15 +174,23 @@ namespace RemoteDesktopManager.Tests
         }
 
         [Fact]
-        public void DoubleClick_OpensATab_ThatRunsCommands_AndIsListed_UntilTheTabMenuClosesIt()
+        public void DoubleClickOnAnEntry_OpensATab_ThatRunsCommands_AndIsListed_UntilTheTabMenuClosesIt()
         {
             TestEnvironment.Reset();
-            var entry = SshEntry("web", Environment.UserName);
+            var entry = SshEntry("web", Environment.UserName, null, e => e.Group = "Servers");
             InMainWindow(window =>
             {
                 var tree = (ConnectionTreeView)window.TreeSource;
                 window.SelectConnection(entry);
                 var path = tree.Selection.GetSelectedRows().Single();
+                var folder = path.Copy();
+                folder.Up();
+                tree.Selection.UnselectAll();
+                tree.Selection.SelectPath(folder);
+                tree.ActivateRow(folder, tree.Columns[0]);
+                Assert.Null(View);
+
+                window.SelectConnection(entry);
                 tree.ActivateRow(path, tree.Columns[0]);
 
                 var terminal = View.Terminal;

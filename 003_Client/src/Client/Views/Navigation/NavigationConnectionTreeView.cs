@@ -31,7 +31,13 @@ namespace Client.Views.Navigation
 
             ConnectionTree = new ConnectionTreeView(treeView.Handle) { ViewMode = viewMode };
             ConnectionTree.Selection.Mode = SelectionMode.Multiple;
-            ConnectionTree.OnDoubleClick = source => ActionManager.OpenConnection(source.CurrentConnection);
+            ConnectionTree.OnDoubleClick = source =>
+            {
+                if (!source.IsGroupSelected && !source.IsConnectionRootSelected)
+                {
+                    ActionManager.OpenConnection(source.CurrentConnection);
+                }
+            };
             ConnectionTree.OnSelectionChange = source => UIService.FrmMain?.SetControlStates();
             Add(ConnectionTree);
             ShowAll();
