@@ -103,7 +103,11 @@ namespace Daldevel.Protocols
             client.Connect();
             shell = client.CreateShellStream(string.IsNullOrEmpty(TerminalControl.TerminalType) ? "xterm" : TerminalControl.TerminalType, 120, 40, 0, 0, 4096);
             shell.DataReceived += (sender, args) => Output?.Invoke(GetEncoding().GetString(args.Data));
-            shell.Closed += (sender, args) => Disconnected?.Invoke();
+            shell.Closed += (sender, args) =>
+            {
+                shell = null;
+                Disconnected?.Invoke();
+            };
         }
 
         /// <summary>

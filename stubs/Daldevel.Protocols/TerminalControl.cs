@@ -86,6 +86,7 @@ namespace Daldevel.Protocols
             }
         }
 
+        [GLib.ConnectBefore]
         private void OnKeyPress(object sender, KeyPressEventArgs args)
         {
             var text = KeyToText(args.Event.Key, args.Event.State, (char)Gdk.Keyval.ToUnicode(args.Event.KeyValue));
