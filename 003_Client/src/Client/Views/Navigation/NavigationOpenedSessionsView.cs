@@ -5,7 +5,7 @@ using Gtk;
 namespace Client.Views.Navigation
 {
     /// <summary>
-    /// The sessions that are open; a double-click shows one.
+    /// The sessions that are open.
     /// </summary>
     public class NavigationOpenedSessionsView : ScrolledWindow
     {
@@ -18,13 +18,6 @@ namespace Client.Views.Navigation
             list = new TreeView(store);
             list.AppendColumn("Session", new CellRendererText(), "text", 0);
             list.AppendColumn("Started", new CellRendererText(), "text", 1);
-            list.RowActivated += (sender, args) =>
-            {
-                if (store.GetIter(out var iter, args.Path))
-                {
-                    (store.GetValue(iter, 2) as OpenedConnection)?.Focus();
-                }
-            };
             Add(list);
             ShowAll();
         }
