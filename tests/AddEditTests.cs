@@ -40,6 +40,20 @@ namespace RemoteDesktopManager.Tests
             TestEnvironment.Click(picker, "OK");
         }
 
+        private static void SelectEmbeddedCredentials(ComboBox source)
+        {
+            source.Model.Foreach((model, path, iter) =>
+            {
+                var found = (int)model.GetValue(iter, 1) == (int)CredentialSourceMode.Embedded;
+                if (found)
+                {
+                    source.SetActiveIter(iter);
+                }
+
+                return found;
+            });
+        }
+
         private static void SelectCategory(TreeView categories, string name)
         {
             categories.Model.Foreach((model, path, iter) =>
@@ -136,16 +150,7 @@ namespace RemoteDesktopManager.Tests
             TestEnvironment.WithDialogs(() => Assert.False(view.Save()), question => question.Respond(ResponseType.No));
 
             name.Text = "Web\\";
-            source.Model.Foreach((model, path, iter) =>
-            {
-                var found = (int)model.GetValue(iter, 1) == (int)CredentialSourceMode.Embedded;
-                if (found)
-                {
-                    source.SetActiveIter(iter);
-                }
-
-                return found;
-            });
+            SelectEmbeddedCredentials(source);
             Assert.True(view.Save());
             Assert.Equal("Web", folder.Name);
             Assert.Equal("Servers\\Web", folder.Group);
@@ -158,17 +163,7 @@ namespace RemoteDesktopManager.Tests
             TestEnvironment.Reset();
             var folder = new Connection { ConnectionType = ConnectionType.Group, Name = "Servers", Group = "Servers" };
             var view = new GroupGeneralSettingsView(folder, false);
-            var source = Field<ComboBox>(view, "cbCredentialSource");
-            source.Model.Foreach((model, path, iter) =>
-            {
-                var found = (int)model.GetValue(iter, 1) == (int)CredentialSourceMode.Embedded;
-                if (found)
-                {
-                    source.SetActiveIter(iter);
-                }
-
-                return found;
-            });
+            SelectEmbeddedCredentials(Field<ComboBox>(view, "cbCredentialSource"));
 
             TestEnvironment.WithDialogs(() => Field<Button>(view, "butCredentialSettings").Click(),
                 picker => Pick(picker, "API Key"),
