@@ -156,18 +156,18 @@ namespace RemoteDesktopManager.Tests
         {
             var window = Start();
             window.Resize(800, 600);
-            TestEnvironment.FindAll<Paned>(window).Single().Position = 240;
+            TestEnvironment.FindAll<Paned>(window).Single().Position = 360;
             TestEnvironment.Pump(200);
 
             Assert.True(ActionManager.QuitApplication());
             window.Destroy();
-            Assert.Equal(240, LayoutManager.LoadLayout<LayoutInfo>().SplitViewDividerX);
+            Assert.Equal(360, LayoutManager.LoadLayout<LayoutInfo>().SplitViewDividerX);
 
             var restored = new MainWindow();
             restored.Show();
             TestEnvironment.Pump(400);
 
-            Assert.Equal(240, TestEnvironment.FindAll<Paned>(restored).Single().Position);
+            Assert.Equal(360, TestEnvironment.FindAll<Paned>(restored).Single().Position);
             Assert.Equal(800, restored.Window.Width);
             restored.Destroy();
         }
