@@ -74,7 +74,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     provider.MasterKey = masterKey;
                     if (TryLoad())
                     {
-                        break;
+                        return IsReady = true;
                     }
 
                     UIService.ShowErrorMessage(MsgResources.InvalidMasterKey, false);
