@@ -144,7 +144,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string GroupMain => (Group ?? string.Empty).Split(';')[0];
 
         [XmlIgnore]
-        public string ParentGroupName => ConnectionType == ConnectionType.Group ? Path.GetDirectoryName(GroupMain.Replace('\\', '/'))?.Replace('/', '\\') ?? string.Empty : GroupMain;
+        public string ParentGroupName => ConnectionType == ConnectionType.Group ? Kernel.FileService.GetDirectoryName(GroupMain) : GroupMain;
 
         [XmlIgnore]
         public string GroupNameFormatted => ConnectionType == ConnectionType.Group ? Name : GroupMain;

@@ -105,15 +105,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             Write(isPrivate ? PrivateVaultFileName : ConnectionsFileName, isPrivate ? PrivateVault : Vault);
         }
 
-        /// <summary>
-        /// Writes the settings and both vaults (e.g. after a change of security provider).
-        /// </summary>
-        public void SaveAll()
-        {
-            Write(ConnectionsFileName, Vault);
-            Write(PrivateVaultFileName, PrivateVault);
-        }
-
         private bool TryLoad()
         {
             try

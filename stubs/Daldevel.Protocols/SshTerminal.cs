@@ -69,8 +69,6 @@ namespace Daldevel.Protocols
         public bool LogToTerminal { get; set; }
         public int TunnelCount { get; private set; }
 
-        public bool IsConnected => client?.IsConnected == true;
-
         public void ClearAllTunnels()
         {
             TunnelCount = 0;

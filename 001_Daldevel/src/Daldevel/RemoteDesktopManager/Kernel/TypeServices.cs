@@ -1,4 +1,3 @@
-using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
 
 namespace Daldevel.RemoteDesktopManager.Kernel
@@ -13,11 +12,6 @@ namespace Daldevel.RemoteDesktopManager.Kernel
             new NativeSshShellConnectionTypeDescriptor(),
             new PuttyConnectionTypeDescriptor()
         };
-
-        public static ConnectionTypeDescriptor Find(ConnectionType connectionType)
-        {
-            return Descriptors.FirstOrDefault(d => d.ConnectionType == connectionType);
-        }
     }
 
     /// <summary>
