@@ -8,6 +8,7 @@ using System.Text;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 using Newtonsoft.Json;
 using Xunit;
@@ -103,6 +104,20 @@ namespace RemoteDesktopManager.Tests
         public HttpStatusCode LastStatus;
 
         /// <summary>
+        /// Posts the body as it is and reads the answer until the program closes the connection.
+        /// </summary>
+        public string PostRaw(string path, string body)
+        {
+            using (var client = new TcpClient("localhost", new Uri(Url).Port) { ReceiveTimeout = 5000 })
+            using (var stream = client.GetStream())
+            {
+                var request = Encoding.UTF8.GetBytes($"POST /{path} HTTP/1.1\r\nHost: localhost\r\nConnection: close\r\nContent-Length: {body.Length}\r\n\r\n{body}");
+                stream.Write(request, 0, request.Length);
+                return new StreamReader(stream).ReadToEnd();
+            }
+        }
+
+        /// <summary>
         /// A value of the answer decrypted with its nonce.
         /// </summary>
         public string Decrypt(HttpBrowserLinkerResponse response, string value)
@@ -192,7 +207,7 @@ namespace RemoteDesktopManager.Tests
         }
 
         [Fact]
-        public void WrongVerifierWrongApplicationKeyAndLock_GetNoData_UnknownTypeGets400()
+        public void WrongVerifierWrongApplicationKeyAndLock_GetNoData_UnknownTypeAndMalformedBodyGet400()
         {
             Assert.Empty(linker.Send(new HttpBrowserLinkerRequest { RequestType = "get-logins", Url = IntranetUrl }, new byte[32]).Entries);
             Assert.Empty(linker.Send(new HttpBrowserLinkerRequest { RequestType = "get-logins", Url = IntranetUrl }, null, "not-the-key").Entries);
@@ -210,6 +225,11 @@ namespace RemoteDesktopManager.Tests
 
             Assert.Null(linker.Send(new HttpBrowserLinkerRequest { RequestType = "get-everything" }));
             Assert.Equal(HttpStatusCode.BadRequest, linker.LastStatus);
+
+            Assert.StartsWith("HTTP/1.1 400", linker.PostRaw("", "{\"RequestType\": \"test-associate\", \"Id\": "));
+            Assert.Matches(@"^HTTP/1.1 200 OK\r\n(.+\r\n)+\r\n$", linker.PostRaw("GETURLDATA", ""));
+            var log = Path.Combine(ApplicationService.SettingsFolder, "RemoteDesktopManager.log");
+            Assert.False(File.Exists(log) && File.ReadAllText(log).Contains(MsgResources.RequestHandlerFailed));
         }
 
         [Theory]

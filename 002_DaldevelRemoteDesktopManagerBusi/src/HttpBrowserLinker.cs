@@ -320,6 +320,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 					var buf3 = System.Text.Encoding.UTF8.GetBytes(resStr);
 					resp.ContentLength64 = buf3.Length;
 					resp.OutputStream.Write(buf3, 0, buf3.Length);
+					resp.Close();
 					return;
 				}
 
@@ -350,10 +351,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 					res = ProcessRequest(httpBrowserLinkerRequest, resp);
 				}
 
-				resp.ContentType = "application/json";
-
 				if (res != null)
 				{
+					resp.ContentType = "application/json";
 					js.Serialize(sw, res);
 					var s = sw.ToString();
 					var buf3 = System.Text.Encoding.UTF8.GetBytes(s);
