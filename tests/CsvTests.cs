@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text;
 using Daldevel.RemoteDesktopManager.Business;
 using Xunit;
@@ -30,18 +31,23 @@ namespace RemoteDesktopManager.Tests
         }
 
         [Fact]
-        public void LoadFromFile_MissingFile_GivesNull()
+        public void LoadFromFile_MissingFileGivesNull_EmptyInputGivesOneEmptyRow()
         {
             Assert.Null(Csv.LoadFromFile(Path.Combine(Path.GetTempPath(), "no-such-file.csv"), true));
+
+            var file = Path.Combine(Path.GetTempPath(), "empty.csv");
+            File.WriteAllBytes(file, new byte[0]);
+            Assert.Equal(new[] { "" }, Csv.LoadFromFile(file, false).Rows.Single().Values);
+            Assert.Equal(new[] { "" }, Csv.LoadFromString("", false).Rows.Single().Values);
         }
 
         [Fact]
         public void LoadFromString_HandlesQuotedSeparatorsDoubledQuotesAndLineBreaks()
         {
-            var csv = Csv.LoadFromString("\"web, prod\",\"say \"\"hi\"\"\",\"line 1\nline 2\"\nlast,\"a \"\"b\"\"\",x\n", false);
+            var csv = Csv.LoadFromString("\"web, prod\",\"say \"\"hi\"\"\",\"line 1\nline 2\"\nlast,\"a \"\"b\"\"\",Café €\n", false);
 
             Assert.Equal(new[] { "web, prod", "say \"hi\"", "line 1\nline 2" }, csv.Rows[0].Values);
-            Assert.Equal(new[] { "last", "a \"b\"", "x" }, csv.Rows[1].Values);
+            Assert.Equal(new[] { "last", "a \"b\"", "Café €" }, csv.Rows[1].Values);
         }
 
         [Fact]

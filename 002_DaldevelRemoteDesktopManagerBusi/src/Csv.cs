@@ -75,7 +75,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             do
             {
-                temp = temp == null ? reader.ReadLine() : temp + "\n" + reader.ReadLine();
+                temp = temp == null ? reader.ReadLine() ?? string.Empty : temp + "\n" + reader.ReadLine();
                 count = CountQuote(temp, escapeCharacter);
             }
             while (count != 0 && (count % 2) != 0 && !reader.EndOfStream);
@@ -90,7 +90,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public static Csv LoadFromString(string data, bool hasHeader, char separator, char escapeCharacter)
         {
-            using (var dataStream = new MemoryStream(Encoding.ASCII.GetBytes(data)))
+            using (var dataStream = new MemoryStream(Encoding.UTF8.GetBytes(data)))
             using (var reader = new StreamReader(dataStream))
             {
                 return LoadFromStream(reader, hasHeader, separator, escapeCharacter);
