@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Client.Objects;
+using Client.Views.Controls;
 using Client.Windows;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
@@ -130,6 +131,14 @@ namespace RemoteDesktopManager.Tests
 
             Assert.False(ConnectionService.IsReady);
             Assert.Empty(ConnectionService.Connections);
+
+            var window = new MainWindow();
+            window.Show();
+            TestEnvironment.Pump(200);
+            var tree = (ConnectionTreeView)window.TreeSource;
+            Assert.Equal(new[] { "Not connected" }, MainWindowTests.Rows(tree));
+            Assert.Equal(1, tree.Selection.CountSelectedRows());
+            window.Destroy();
         }
 
         [Fact]

@@ -26,11 +26,12 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         public static Connection[] CredentialsAndCredentialDataEntries => Vault.CredentialsAndCredentialDataEntries;
 
         /// <summary>
-        /// Reads the entries again; true when the data source is ready.
+        /// Reads the entries again; true when the tree must load again: the entries were read, or the data source is
+        /// not ready (the tree shows it).
         /// </summary>
         public static bool RefreshConnections()
         {
-            return DataSourceManager.LocalDataSource?.Refresh() == true;
+            return DataSourceManager.LocalDataSource?.Refresh() == true || !IsReady;
         }
 
         public static Connection FindConnection(Guid id)
