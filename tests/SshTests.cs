@@ -40,7 +40,8 @@ namespace RemoteDesktopManager.Tests
             Process.Start("ssh-keygen", $"-q -t rsa -m PEM -N \"\" -f {KeyFile}").WaitForExit();
             File.Copy(KeyFile + ".pub", Path.Combine(Folder, "authorized_keys"));
             File.WriteAllText(Path.Combine(Folder, "sshd_config"), $"Port {Port}\nListenAddress 127.0.0.1\nHostKey {Folder}/host_key\n"
-                + $"AuthorizedKeysFile {Folder}/authorized_keys\nStrictModes no\nUsePAM no\nPidFile {Folder}/sshd.pid\nPermitRootLogin yes\n");
+                + $"AuthorizedKeysFile {Folder}/authorized_keys\nStrictModes no\nUsePAM no\nPidFile {Folder}/sshd.pid\nPermitRootLogin yes\n"
+                + "PrintMotd no\nPrintLastLog no\nForceCommand echo Welcome to the test sshd; exec bash -i\n");
             process = Process.Start(new ProcessStartInfo("/usr/sbin/sshd", $"-D -e -f {Folder}/sshd_config") { UseShellExecute = false });
             for (var i = 0; i < 100 && !Accepts(Port); i++)
             {
@@ -194,7 +195,8 @@ namespace RemoteDesktopManager.Tests
                 tree.ActivateRow(path, tree.Columns[0]);
 
                 var terminal = View.Terminal;
-                Until(() => terminal.TerminalControl.Text.Length > 0);
+                Until(() => terminal.TerminalControl.Text.TrimEnd().EndsWith("#") || terminal.TerminalControl.Text.TrimEnd().EndsWith("$"));
+                Assert.StartsWith("Welcome to the test sshd\n", terminal.TerminalControl.Text);
                 terminal.Send("echo $((6*7))\r");
                 Until(() => terminal.TerminalControl.Text.Split('\n').Any(l => l.Trim() == "42"));
                 Assert.True(terminal.TerminalControl.Text.Split('\n').Any(l => l.Trim() == "42"), terminal.TerminalControl.Text);

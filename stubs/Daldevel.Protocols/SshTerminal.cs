@@ -27,11 +27,9 @@ namespace Daldevel.Protocols
         public static bool CopyAsPlainText { get; set; }
 
         /// <summary>
-        /// Raised (on a worker thread) with what the remote shell writes, and with the connection errors.
+        /// Raised (on a worker thread) with what the remote shell writes, all of it and in order.
         /// </summary>
         public event Action<string> Output;
-
-        public event Action Disconnected;
 
         public TerminalControl TerminalControl { get; }
 
@@ -100,12 +98,18 @@ namespace Daldevel.Protocols
 
             client.Connect();
             shell = client.CreateShellStream(string.IsNullOrEmpty(TerminalControl.TerminalType) ? "xterm" : TerminalControl.TerminalType, 120, 40, 0, 0, 4096);
-            shell.DataReceived += (sender, args) => Output?.Invoke(GetEncoding().GetString(args.Data));
-            shell.Closed += (sender, args) =>
+            var reader = new StreamReader(shell, GetEncoding());
+            new Thread(() =>
             {
+                var buffer = new char[4096];
+                int count;
+                while ((count = reader.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    Output?.Invoke(new string(buffer, 0, count));
+                }
+
                 shell = null;
-                Disconnected?.Invoke();
-            };
+            }) { IsBackground = true }.Start();
         }
 
         /// <summary>
