@@ -26,12 +26,13 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         public static Connection[] CredentialsAndCredentialDataEntries => Vault.CredentialsAndCredentialDataEntries;
 
         /// <summary>
-        /// Reads the entries again; true when the tree must load again: the entries were read, or the data source is
-        /// not ready (the tree shows it).
+        /// Reads the entries again; always true, as the tree must load again: with the entries read, or with the
+        /// state of a data source that is not ready.
         /// </summary>
         public static bool RefreshConnections()
         {
-            return DataSourceManager.LocalDataSource?.Refresh() == true || !IsReady;
+            DataSourceManager.LocalDataSource?.Refresh();
+            return true;
         }
 
         public static Connection FindConnection(Guid id)
