@@ -49,6 +49,7 @@ namespace RemoteDesktopManager.Tests
                 c.DataEntry.WebRegularExpression = @"^https://wiki\.example\.test/team/";
                 c.DataEntry.BrowserExtensionLinkerCompareTypeWeb = BrowserExtensionLinkerCompareType.FullURL;
             });
+            AddWebEntry("Hidden", "https://hidden.example.test", c => { c.DataEntry.WebPassword = "not for the extension"; c.DataEntry.WebEnableWebBrowserExtension = false; });
 
             Assert.True(Linker.Start());
             new Random().NextBytes(Key);
@@ -172,7 +173,8 @@ namespace RemoteDesktopManager.Tests
             Assert.Equal(0, linker.Send(new HttpBrowserLinkerRequest { RequestType = "get-logins-count", Url = "https://none.example.test/" }).Count);
 
             var logins = linker.Send(new HttpBrowserLinkerRequest { RequestType = "get-logins", Url = IntranetUrl });
-            Assert.Equal(("Intranet", "alice", "s3cret"), (logins.Entries.Single().Name, logins.Entries[0].Login, logins.Entries[0].Password));
+            var login = logins.Entries.Single();
+            Assert.Equal(("Intranet", "alice", "s3cret"), (linker.Decrypt(logins, login.Name), linker.Decrypt(logins, login.Login), linker.Decrypt(logins, login.Password)));
             Assert.Empty(linker.Send(new HttpBrowserLinkerRequest { RequestType = "get-logins", Url = "https://none.example.test/" }).Entries);
 
             var webLogins = linker.Send(new HttpBrowserLinkerRequest { RequestType = "get-weblogins", Url = IntranetUrl });
@@ -182,14 +184,18 @@ namespace RemoteDesktopManager.Tests
         }
 
         [Fact]
-        public void GetAllLoginsAndGetCredentials_GiveTheEntryAndItsPassword()
+        public void GetAllLoginsAndGetCredentials_GiveTheEntryAndItsPassword_OnlyForTheBrowserExtensionEntries()
         {
             var all = linker.Send(new HttpBrowserLinkerRequest { RequestType = "get-all-logins" });
-            var intranet = all.Entries.Single(e => e.Name == "Intranet");
+            var intranet = all.Entries.Single(e => linker.Decrypt(all, e.Name) == "Intranet");
+            Assert.Equal("alice", linker.Decrypt(all, intranet.Login));
 
-            var credentials = linker.Send(new HttpBrowserLinkerRequest { RequestType = "get-credentials", Uuid = intranet.Uuid });
+            var credentials = linker.Send(new HttpBrowserLinkerRequest { RequestType = "get-credentials", Uuid = linker.Decrypt(all, intranet.Uuid) });
             var entry = credentials.Entries.Single();
             Assert.Equal(("alice", "s3cret"), (linker.Decrypt(credentials, entry.Login), linker.Decrypt(credentials, entry.Password)));
+
+            var hidden = ConnectionService.Connections.Single(c => c.Name == "Hidden").ID.ToHexString();
+            Assert.Empty(linker.Send(new HttpBrowserLinkerRequest { RequestType = "get-credentials", Uuid = hidden }).Entries);
         }
 
         [Fact]
@@ -211,6 +217,7 @@ namespace RemoteDesktopManager.Tests
         {
             Assert.Empty(linker.Send(new HttpBrowserLinkerRequest { RequestType = "get-logins", Url = IntranetUrl }, new byte[32]).Entries);
             Assert.Empty(linker.Send(new HttpBrowserLinkerRequest { RequestType = "get-logins", Url = IntranetUrl }, null, "not-the-key").Entries);
+            Assert.Empty(linker.Send(new HttpBrowserLinkerRequest { RequestType = "get-all-logins" }, null, "not-the-key").Entries);
 
             LockService.Lock();
             try

@@ -53,7 +53,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 {
                     HtmlTableRowStart(sb);
                     HtmlTableColumn(sb, connection.GroupMain);
-                    HtmlTableColumn(sb, connection.NameExpanded);
+                    HtmlTableColumnURL(sb, connection.NameExpanded, connection);
                     HtmlTableColumn(sb, FormatManager.FormatDate(connection.DataEntry.PassportExpiration, false));
                     HtmlTableColumn(sb, FormatManager.GetRemaining(connection.DataEntry.PassportExpiration, false));
                     HtmlTableRowEnd(sb);

@@ -60,7 +60,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string Value { get; set; } = string.Empty;
 
         [XmlIgnore]
-        public string ResolvedValue { get; set; } = string.Empty;
+        public string ResolvedValue { get; set; }
 
         public string GetResolvedValue()
         {

@@ -72,9 +72,10 @@ namespace Daldevel.RemoteDesktopManager.Business
                 this.Domain = entry.Credential.Domain;
                 this.Password = entry.Credential.Password;
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is UserCancelConnectionException))
             {
                 LogManager.LogDebug(ex);
+                Kernel.UIService.ShowErrorMessage(MsgResources.AnUnexpectedErrorHasOccuredPleaseCheckTheExecutionLog);
                 throw new UserCancelConnectionException();
             }
 

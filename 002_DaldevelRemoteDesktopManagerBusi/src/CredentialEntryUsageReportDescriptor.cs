@@ -5,6 +5,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -35,7 +36,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             foreach (Connection connection in connections)
             {
                 HtmlTableStart(sb);
-                HtmlTableHeader(sb, new [] { connection.NameFull }, "HeaderRow");
+                HtmlTableHeader(sb, new [] { WebUtility.HtmlEncode(connection.NameFull) }, "HeaderRow");
 
                 HtmlTableRowStart(sb);
                 HtmlTableColumnStart(sb);
@@ -45,7 +46,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 foreach (var linkedConnection in linkedConnections)
                 {
                     HtmlLiStart(sb);
-                    sb.AppendLine(linkedConnection.LinkedConnection.NameFull);
+                    sb.AppendLine(WebUtility.HtmlEncode(linkedConnection.LinkedConnection.NameFull));
                     HtmlLiEnd(sb);
                 }
                 HtmlUlEnd(sb);
@@ -55,8 +56,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 
                 HtmlTableEnd(sb);
             }
-
-            HtmlTableEnd(sb);
 
             HtmlFooter(sb);
 

@@ -372,6 +372,13 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 		private void GetAllLoginsHandler(HttpBrowserLinkerRequest r, HttpBrowserLinkerResponse resp, Aes aes)
 		{
+			//Test Security
+			if (!SecurityManager.UserHasAccess(SecurityManager.GetCurrentLoggedInUser(), UserHasAccessMode.HttpIntegration))
+			{
+				LogManager.LogDebug("GetAllLoginsHandler: User doesn't have access to WebLogin", DebugLevel.Error);
+				return;
+			}
+
 			if (Kernel.OptionService.Options.IsDebugLevel(DebugLevel.HttpBrowserLinker))
 			{
 				LogManager.LogDebug("GetAllLoginsHandler", DebugLevel.HttpBrowserLinker);
@@ -379,6 +386,12 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 			if (!VerifyRequest(r, aes))
 			{
+				return;
+			}
+
+			if (Decrypt(r.ApplicationKey, aes) != Kernel.OptionService.OptionExtension.HttpBrowserLinkerApplicationKey)
+			{
+				LogManager.LogDebug("GetAllLoginsHandler: Application code is different", DebugLevel.HttpBrowserLinker);
 				return;
 			}
 
@@ -407,6 +420,25 @@ namespace Daldevel.RemoteDesktopManager.Business
 			resp.Success = true;
 			resp.Id = r.Id;
 			SetResponseVerifier(resp, aes);
+
+			foreach (var entry in resp.Entries)
+			{
+				entry.Name = Encrypt(entry.Name, aes);
+				entry.Login = Encrypt(entry.Login, aes);
+				entry.Uuid = Encrypt(entry.Uuid, aes);
+
+				if (entry.WebCustomAutoFillHtmlItem != null)
+				{
+					foreach (var item in entry.WebCustomAutoFillHtmlItem)
+					{
+						item.FormID = Encrypt(item.FormID, aes);
+						item.HtmlControlID = Encrypt(item.HtmlControlID, aes);
+						item.InputType = Encrypt(item.InputType, aes);
+						item.Name = Encrypt(item.Name, aes);
+						item.Value = Encrypt(item.Value, aes);
+					}
+				}
+			}
 		}
 
 		private static bool RegexMatch(Connection connection, string connectionHost, string url, string host)
@@ -536,6 +568,11 @@ namespace Daldevel.RemoteDesktopManager.Business
 			}
 
 			var c = FindConnection(r.Uuid.FromHexString());
+			if (!SearchEntries().Contains(c) || SecurityRoleManager.CanExecute(c) != CanExecuteResult.Allowed)
+			{
+				return;
+			}
+
 			var cred = GetCredentials(c);
 
 			var uuid = c.ID.ToHexString();
@@ -672,6 +709,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 				resp.Success = true;
 				resp.Id = r.Id;
 				SetResponseVerifier(resp, aes);
+
+				foreach (var entry1 in resp.Entries)
+				{
+					entry1.Name = Encrypt(entry1.Name, aes);
+					entry1.Login = Encrypt(entry1.Login, aes);
+					entry1.Uuid = Encrypt(entry1.Uuid, aes);
+					entry1.Password = Encrypt(entry1.Password, aes);
+				}
 			}
 		}
 
@@ -1571,6 +1616,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 				}
 				catch (Exception e) // on the development computer we swallow those errors. The user probably don't need to be notified.
 				{
+					httpSupported = false;
 					if (!Kernel.SystemService.IsDevelopmentComputer) // We don't need to log this
 						LogManager.LogDebug(e, false, true);
 				}

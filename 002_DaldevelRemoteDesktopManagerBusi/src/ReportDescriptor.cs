@@ -1,5 +1,6 @@
 using System;
 using Daldevel.Drawing;
+using System.Net;
 using System.Text;
 
 using Daldevel.RemoteDesktopManager.Forms;
@@ -444,7 +445,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         protected static void HtmlTableColumnLink(StringBuilder content, string value, string link, string id = null, string classId = null)
         {
             string attribute = HtmlAttributes(id, classId);
-            value = string.Format("<a href=\"http://internal.rdm.example?connection={1}\" title=\"{0}\">{0}</a>", value, link);
+            value = string.Format("<a href=\"http://internal.rdm.example?connection={1}\" title=\"{0}\">{0}</a>", WebUtility.HtmlEncode(value), WebUtility.HtmlEncode(link));
             if (string.IsNullOrEmpty(attribute))
             {
                 content.AppendFormat("    <td>{0}</td>\r\n", value);
@@ -486,7 +487,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             string attribute = HtmlAttributes(id, classId);
             string link = ProtocolHandlerManager.GenerateUri(connection, ProtocolHandlerAction.Open);
-            value = string.Format("<a href=\"{1}\" title=\"{0}\">{0}</a>", value, link);
+            value = string.Format("<a href=\"{1}\" title=\"{0}\">{0}</a>", WebUtility.HtmlEncode(value), WebUtility.HtmlEncode(link));
             if (string.IsNullOrEmpty(attribute))
             {
                 content.AppendFormat("    <td>{0}</td>\r\n", value);

@@ -25,7 +25,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             this.credentialConnection = credentialConnection;
 
-            if (credentialConnection.SecretServerWebUrl.ToLower().Contains("sswinauthwebservice"))
+            if (credentialConnection.SecretServerWebUrl?.ToLower().Contains("sswinauthwebservice") == true)
             {
                 this.token = null;
             }
@@ -196,6 +196,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             var getSecretResult = service.GetSecret(token.Token, secretIdInt);
 
+            if (getSecretResult.Secret == null)
+                return string.Empty;
+
             foreach (SecretItem item in getSecretResult.Secret.Items)
             {
                 if (item.FieldName.ToUpper() == "DOMAIN" || item.FieldName.ToUpper() == "MACHINE")
@@ -288,6 +291,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             var secrets = service.SearchSecrets(token.Token, string.Empty);
 
+            if (secrets.SecretSummaries == null)
+                return null;
+
             foreach (var secret in secrets.SecretSummaries)
             {
                 if (secret.SecretName.ToUpper() == secretName.ToUpper())
@@ -315,6 +321,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             var secrets = service.SearchSecrets(token.Token, string.Empty);
 
+            if (secrets.SecretSummaries == null)
+                return string.Empty;
+
             foreach (var secret in secrets.SecretSummaries)
             {
                 if (secret.SecretId == secretIdInt)
@@ -337,6 +346,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             var getSecretResult = service.GetSecret(token.Token, secretIdInt);
 
+            if (getSecretResult.Secret == null)
+                return string.Empty;
+
             foreach (SecretItem item in getSecretResult.Secret.Items)
             {
                 if (item.IsPassword)
@@ -357,6 +369,9 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return string.Empty;
 
             var secrets = service.SearchSecrets(token.Token, string.Empty);
+
+            if (secrets.SecretSummaries == null)
+                return string.Empty;
 
             foreach (var secret in secrets.SecretSummaries)
             {
@@ -379,6 +394,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             var getSecretResult = service.GetSecret(token.Token, secretIdInt);
 
+            if (getSecretResult.Secret == null)
+                return string.Empty;
+
             foreach (SecretItem item in getSecretResult.Secret.Items)
             {
                 if (item.FieldName.ToUpper() == "USERNAME" || item.FieldName.ToUpper().StartsWith("USER LOGON"))
@@ -400,6 +418,9 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return false;
 
             var secrets = service.SearchSecrets(token.Token, string.Empty);
+
+            if (secrets.SecretSummaries == null)
+                return false;
 
             foreach (var secret in secrets.SecretSummaries)
             {

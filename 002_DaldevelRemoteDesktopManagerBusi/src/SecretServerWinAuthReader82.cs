@@ -19,7 +19,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             this.credentialConnection = credentialConnection;
 
-            if (!credentialConnection.SecretServerWebUrl.ToLower().Contains("sswinauthwebservice"))
+            if (credentialConnection.SecretServerWebUrl?.ToLower().Contains("sswinauthwebservice") != true)
             {
                 this.connected = false;
                 return;
@@ -172,7 +172,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                     if (folderDictionnary.ContainsKey(parentFolderId))
                     {
                         var parentFolder = folderDictionnary[parentFolderId];
-                        folder.Name = parentFolder.Name + Path.DirectorySeparatorChar + folder.Name;
+                        folder.Name = parentFolder.Name.Substring(parentFolder.Name.LastIndexOf(Path.DirectorySeparatorChar) + 1) + Path.DirectorySeparatorChar + folder.Name;
                         parentFolderId = parentFolder.ParentFolderId;
                     }
                     else
@@ -220,6 +220,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             var secrets = service.SearchSecrets(string.Empty);
 
+            if (secrets.SecretSummaries == null)
+                return null;
+
             foreach (var secret in secrets.SecretSummaries)
             {
                 if (secret.SecretName.ToUpper() == secretName.ToUpper())
@@ -243,6 +246,9 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return string.Empty;
 
             var secrets = service.SearchSecrets(string.Empty);
+
+            if (secrets.SecretSummaries == null)
+                return string.Empty;
 
             foreach (var secret in secrets.SecretSummaries)
             {
@@ -285,6 +291,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             var secrets = service.SearchSecrets(string.Empty);
 
+            if (secrets.SecretSummaries == null)
+                return string.Empty;
+
             foreach (var secret in secrets.SecretSummaries)
             {
                 if (secret.SecretId == secretIdInt)
@@ -325,6 +334,9 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return false;
 
             var secrets = service.SearchSecrets(string.Empty);
+
+            if (secrets.SecretSummaries == null)
+                return false;
 
             foreach (var secret in secrets.SecretSummaries)
             {

@@ -56,7 +56,6 @@ namespace Daldevel.RemoteDesktopManager.Business
                 HtmlTableEnd(content);
             }
 
-            HtmlTableEnd(content);
             HtmlFooter(content);
 
             return new ReportResult(this, content.ToString(), parameter);
