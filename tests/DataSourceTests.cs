@@ -79,7 +79,7 @@ namespace RemoteDesktopManager.Tests
 
             var groups = GroupConnectionService.GetConnectionGroupList(ConnectionService.Connections, false, true);
 
-            Assert.Equal(new[] { "Databases\\Prod", "Servers", "Servers\\Linux" }, groups.Select(g => g.GroupMain).OrderBy(g => g));
+            Assert.Equal(new[] { "Databases", "Databases\\Prod", "Servers", "Servers\\Linux" }, groups.Select(g => g.GroupMain).OrderBy(g => g));
             Assert.Equal("Linux", ConnectionService.FindConnectionGroup("servers\\linux").Name);
             Assert.Null(ConnectionService.FindConnectionGroup("Databases\\Prod"));
             var virtualGroup = ConnectionService.FindConnectionGroup("Databases\\Prod", false);

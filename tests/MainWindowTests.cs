@@ -49,7 +49,7 @@ namespace RemoteDesktopManager.Tests
             var tree = (ConnectionTreeView)window.TreeSource;
             tree.ExpandAll();
 
-            Assert.Equal(new[] { "Local", " Servers", "  Linux", "   web01", "    web01 console", " Databases", "  Prod", "   db01", " root entry" }, Rows(tree));
+            Assert.Equal(new[] { "Local", " Databases", "  Prod", "   db01", " Servers", "  Linux", "   web01", "    web01 console", " root entry" }, Rows(tree));
             window.Destroy();
         }
 

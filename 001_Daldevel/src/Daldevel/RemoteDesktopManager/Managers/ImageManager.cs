@@ -37,7 +37,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static IImage CreateImage(byte[] bytes, int size)
         {
-            return new BitmapWrapper(new Pixbuf(bytes).ScaleSimple(size, size, InterpType.Bilinear));
+            using (var pixbuf = new Pixbuf(bytes))
+            {
+                return new BitmapWrapper(pixbuf.ScaleSimple(size, size, InterpType.Bilinear));
+            }
         }
 
         public static byte[] GetImageBytes(IImage image)

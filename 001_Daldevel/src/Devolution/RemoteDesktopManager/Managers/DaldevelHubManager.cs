@@ -142,7 +142,7 @@ namespace Devolution.RemoteDesktopManager.Managers
             LucidTokens tokens = new LucidTokens() { AccessToken = cloudClient.BearerToken, RefreshToken = cloudClient.RefreshToken };
             CloudManager.DaldevelLoginAuthenticationParameters rest = CloudManager.GetLoginParameters();
             LucidContext context = new LucidContext(rest.ClientID, tokens, rest.Authority);
-            context.OnUpdateLucidTokens += (sender, lucidTokens) => { cloudClient.UpdateTokens(tokens); };
+            context.OnUpdateLucidTokens += (sender, lucidTokens) => { cloudClient.UpdateTokens(lucidTokens); };
 
             Daldevel.Hub.Interoperability.Entities.Instances.HubInstance instance;
             try

@@ -9,7 +9,7 @@ namespace Daldevel.RemoteDesktopManager.ServicesCore.Services
     {
         /// <summary>
         /// The folders of the entries, parents first: the folder entries, and (includeVirtualGroups) a virtual
-        /// folder entry for each folder that the entries name but that has no folder entry.
+        /// folder entry for each folder that the entries name, or that holds one of those, but that has no folder entry.
         /// </summary>
         public static Connection[] GetConnectionGroupList(Connection[] connections, bool includeSubConnections, bool includeVirtualGroups)
         {
@@ -21,9 +21,12 @@ namespace Daldevel.RemoteDesktopManager.ServicesCore.Services
                 var known = new HashSet<string>(groups.Select(g => g.GroupMain), StringComparer.OrdinalIgnoreCase);
                 foreach (var path in entries.Where(c => c.ConnectionType != ConnectionType.Group).Select(c => c.GroupMain).Where(g => !string.IsNullOrEmpty(g)))
                 {
-                    if (known.Add(path))
+                    for (var folder = path; !string.IsNullOrEmpty(folder); folder = Kernel.FileService.GetDirectoryName(folder))
                     {
-                        groups.Add(ConnectionVault.CreateVirtualGroupConnection(path));
+                        if (known.Add(folder))
+                        {
+                            groups.Add(ConnectionVault.CreateVirtualGroupConnection(folder));
+                        }
                     }
                 }
             }
