@@ -28,7 +28,7 @@ namespace RemoteDesktopManager.Tests
         [Theory]
         [InlineData("SharedPassword")]
         [InlineData("SharedPasswordLegacy")]
-        public void Decrypt_WithAnotherMasterKey_Fails(string name)
+        public void Decrypt_WithAnotherMasterKey_DoesNotGiveTheDataBack(string name)
         {
             var provider = SecurityProviderManager.CreateSecurityProvider(name);
             provider.MasterKey = "right key";
@@ -36,7 +36,18 @@ namespace RemoteDesktopManager.Tests
 
             provider.MasterKey = "wrong key";
 
-            Assert.ThrowsAny<Exception>(() => provider.Decrypt(encrypted));
+            // AES-CBC finds a wrong key by its padding, which a wrong key still passes about once in 256 tries:
+            // then the text is garbage (and the vault's XML does not load), never the data.
+            string decrypted = null;
+            try
+            {
+                decrypted = provider.Decrypt(encrypted);
+            }
+            catch (System.Security.Cryptography.CryptographicException)
+            {
+            }
+
+            Assert.NotEqual(Data, decrypted);
         }
 
         [Fact]
