@@ -143,6 +143,9 @@ namespace RemoteDesktopManager.Tests
             var view = new GroupGeneralSettingsView(folder, true);
             var name = Field<Entry>(view, "txtName");
             var source = Field<ComboBox>(view, "cbCredentialSource");
+            var offered = new System.Collections.Generic.List<string>();
+            source.Model.Foreach((model, path, iter) => { offered.Add(((CredentialSourceMode)(int)model.GetValue(iter, 1)).ToString()); return false; });
+            Assert.Equal(new[] { "None", "Source", "Embedded", "MyPersonalCredentials", "Manual", "UserVault" }, offered);
 
             TestEnvironment.WithDialogs(() => Assert.False(view.Save()), message => message.Respond(ResponseType.Ok));
 

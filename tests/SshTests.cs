@@ -340,6 +340,8 @@ namespace RemoteDesktopManager.Tests
             settings.UseSSHGateway = true;
             settings.SSHGatewayHost = "gateway";
             settings.SSHGatewayUsername = "jump";
+            settings.SSHGatewayPrivateKeyType = PrivateKeyType.Keepass;
+            settings.SSHGatewayPrivateKeyConnectionID = DataSourceTests.Save("entry without a key", ConnectionType.SSHShell, string.Empty).ID.ToString();
             settings.ProxyMode = ProxyMode.Advance;
             settings.ProxyType = TelnetTerminalProxyType.Socks5;
             settings.ProxyHost = "proxy";
@@ -356,7 +358,8 @@ namespace RemoteDesktopManager.Tests
             Assert.Equal((ProxyType.Socks5, "proxy", 80, ProxyResolveHint.RemoteResolve), (terminal.ProxyType, terminal.ProxyHost, terminal.ProxyPort, terminal.ProxyResolveHint));
             Assert.Equal("#102030", terminal.TerminalControl.DefaultBackground);
             Assert.True(terminal.TerminalControl.ApplicationCursorKeys);
-            Assert.False(terminal.TerminalControl.BackspaceIsDelete);
+            Assert.True(terminal.TerminalControl.BackspaceIsDelete);
+            Assert.Equal((PrivateKeyType.None, null), (settings.SSHGatewayPrivateKeyType, terminal.JumpKeyFilePath));
 
             settings.ColorMode = TerminalColorMode.Default;
             EmbeddedSshTerminalConnector.SetTerminal(terminal, connection);

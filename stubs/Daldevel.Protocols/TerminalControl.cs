@@ -106,7 +106,7 @@ namespace Daldevel.Protocols
                 case Gdk.Key.KP_Enter:
                     return "\r";
                 case Gdk.Key.BackSpace:
-                    return BackspaceIsDelete ? "\b" : "\x7F";
+                    return BackspaceIsDelete ? "\x7F" : "\b";
                 case Gdk.Key.Tab:
                     return "\t";
                 case Gdk.Key.Escape:

@@ -33,7 +33,7 @@ namespace Client.Helpers
                 case Window window:
                     window.Title = TranslateText(window.Title);
                     break;
-                case Label label:
+                case Label label when !(label.Parent is MenuItem):
                     label.Text = TranslateText(label.Text);
                     break;
                 case Button button when button.Label != null:

@@ -430,6 +430,7 @@ namespace Client.Windows
                     var entryType = new ConnectionTypeEntry(ItemTypeEnum.DataEntryWebLogon)
                     {
                         Name = name,
+                        Connection = TemplateService.CreateDefaultTypeTemplate(DataEntryConnectionType.Web),
                         DataEntryTemplate = template,
                         DataEntryTemplateGroup = template.Group,
                         Suffix = UIResources.lblWeb,

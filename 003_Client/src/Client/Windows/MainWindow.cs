@@ -313,7 +313,7 @@ namespace Client.Windows
                     break;
             }
 
-            connectionTreeView.ConnectionTree.ScrollToSelectedConnection();
+            (UIManager.ViewMode == ViewMode.MyVault ? personalConnectionTreeView : connectionTreeView).ConnectionTree.ScrollToSelectedConnection();
             FilterManager.LastAppliedFilter = Filter;
         }
 

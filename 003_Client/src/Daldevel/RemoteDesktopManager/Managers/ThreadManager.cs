@@ -32,6 +32,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     catch (Exception e)
                     {
                         error = e;
+                        if (isAsync)
+                        {
+                            LogManager.LogDebug(e, showError, true);
+                        }
                     }
                     finally
                     {

@@ -367,6 +367,8 @@ namespace Client.Views.Connections.GroupSettings
             modes.Add(CredentialSourceMode.Dynamic);
             modes.Add(CredentialSourceMode.CredentialGroup);
             modes.Add(CredentialSourceMode.Prompt);
+            modes.Add(CredentialSourceMode.CredentialEntry);
+            modes.Add(CredentialSourceMode.CredentialManager);
 
             var credMode = this.GetCredentialSource(this.Connection.CredentialConnectionID);
             this.cbCredentialSource.PopulateLocalized<CredentialSourceMode>(value => value == credMode, modes.ToArray());

@@ -111,7 +111,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 
                 if (sshKeyConnection != null)
                 {
-                    DataPrivateKey key = PrivateKeyManager.ResolvePrivateKey(sshKeyConnection);
+                    DataPrivateKey key = PrivateKeyManager.ResolvePrivateKey(sshKeyConnection) ?? new DataPrivateKey();
                     connection.Terminal.SSHGatewayPrivateKeyConnectionID = string.Empty;
                     connection.Terminal.SSHGatewayPrivateKeyType = key.PrivateKeyType;
                     connection.Terminal.SSHGatewayPrivateKeyFileName = VariableManager.ExpandVariables(key.PrivateKeyFileName);
@@ -470,9 +470,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
             switch (mode)
             {
                 case TerminalBackspaceKeyMode.ControlH:
-                    return true;
-                case TerminalBackspaceKeyMode.Delete:
                     return false;
+                case TerminalBackspaceKeyMode.Delete:
+                    return true;
                 case TerminalBackspaceKeyMode.Auto:
                     return true;
                 default:
