@@ -104,13 +104,12 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return string.Empty;
             }
 
-            string value = item;
-            if (quoteAll || value.IndexOfAny("\",\n\r".ToCharArray()) > -1)
+            if (quoteAll || item.IndexOfAny("\",\n\r".ToCharArray()) > -1)
             {
-                return "\"" + value.Replace("\"", "\"\"") + "\"";
+                return "\"" + item.Replace("\"", "\"\"") + "\"";
             }
 
-            return value;
+            return item;
         }
 
         public static string WriteCsvItems(IEnumerable<string> items)
