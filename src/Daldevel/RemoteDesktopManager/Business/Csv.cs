@@ -125,7 +125,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 strItems.Add(WriteCsvItem(item));
             }
 
-            return StringUtils.Concat(strItems.ToArray(), ','.ToString());
+            return StringUtils.Concat(strItems.ToArray(), DEFAULT_SEPARATOR.ToString());
         }
 
 
