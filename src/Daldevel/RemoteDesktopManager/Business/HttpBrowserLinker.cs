@@ -38,7 +38,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 			var connectionList = new List<Connection>();
 
 			// verify the url
-			string url;
+			string host;
 			string decryptedSubmitUrl = null;
 			try
             {
@@ -54,10 +54,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 				{
 					decryptedSubmitUrl = Decrypt(r.Url, aes);
 				}
-				url = GetHost(decryptedSubmitUrl);
+				host = GetHost(decryptedSubmitUrl);
 				var port = GetPort(decryptedSubmitUrl);
 				if (Kernel.OptionService.Options.IsDebugLevel(DebugLevel.HttpBrowserLinker))
-					LogManager.LogDebug($"\r\n\tRequest: {decryptedSubmitUrl}\r\n\tHost: {url}\r\n\tPort: {port}", DebugLevel.HttpBrowserLinker);
+					LogManager.LogDebug($"\r\n\tRequest: {decryptedSubmitUrl}\r\n\tHost: {host}\r\n\tPort: {port}", DebugLevel.HttpBrowserLinker);
 			}
 			catch
 			{
@@ -111,7 +111,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 							try
 							{
 								var uri = new Uri(resolvedEntryUrl);
-								if (url.Contains(uri.Host))
+								if (host.Contains(uri.Host))
 								{
 									entries.Add(connection);
 									break;
@@ -123,7 +123,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 						}
 					}
 
-					if (url.Contains(name) || (resolvedEntryUrl != null && url.Contains(resolvedEntryUrl)))
+					if (host.Contains(name) || (resolvedEntryUrl != null && host.Contains(resolvedEntryUrl)))
 					{
 						entries.Add(connection);
 						break;
@@ -755,19 +755,19 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 			Kernel.DataEntryConnectionTypeService.SuppliedLoginCredentials(connection, openSessionComment);
 
-			byte[] imgB64 = null;
+			byte[] imageBytes = null;
 			ThreadManager.Invoke(() =>
 			{
 				connection = Kernel.ConnectionService.Prepare(connection, true, false, false, true, true, false, CredentialResolveMode.BrowserExtension);
-				var imgMulti = Kernel.ImageService.GetLargeImage(connection);
-				imgB64 = Kernel.ImageService.GetImageBytes(imgMulti);
+				var image = Kernel.ImageService.GetLargeImage(connection);
+				imageBytes = Kernel.ImageService.GetImageBytes(image);
 			}, false, false);
 
 			var ret = new WebCredential();
 
-			if (imgB64 != null)
+			if (imageBytes != null)
 			{
-				ret.Icon = Convert.ToBase64String(imgB64);
+				ret.Icon = Convert.ToBase64String(imageBytes);
 			}
 
 			switch (connection.ConnectionType)
@@ -1224,7 +1224,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 				return;
 			}
 
-			string toUrl = null;
+			string uuidString = null;
 			string submitUrl = null;
 			Guid? guid = null;
 			string realm = null;
@@ -1243,22 +1243,22 @@ namespace Daldevel.RemoteDesktopManager.Business
 				destinationGroup = Decrypt(request.DestinationGroup, aes);
 			if (request.Uuid != null)
 			{
-				toUrl = Decrypt(request.Uuid, aes);
-				guid = new Guid(toUrl.HexStringToByteArray());
+				uuidString = Decrypt(request.Uuid, aes);
+				guid = new Guid(uuidString.HexStringToByteArray());
 			}
 
-			if (toUrl != null)
+			if (uuidString != null)
 			{
 				connection = FindConnection(guid.Value);
 				var cred = GetCredentials(connection);
-				var url = cred.Username;
+				var userName = cred.Username;
 				var pass = cred.Password;
 
-				if (url != login || pass != password)
+				if (userName != login || pass != password)
 				{
 					if (string.IsNullOrEmpty(connection.DataEntry.CredentialConnectionID))
 					{
-						if (Kernel.UIService.ShowConfirmationMessage(string.Format(MsgResources.DoYouWantToUpdateTheInformationInXY, rawToUrl, url), false, MessageBoxIcon.Question))
+						if (Kernel.UIService.ShowConfirmationMessage(string.Format(MsgResources.DoYouWantToUpdateTheInformationInXY, rawToUrl, userName), false, MessageBoxIcon.Question))
 						{
 							switch (connection.ConnectionType)
 							{
