@@ -317,9 +317,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 				{
 					resp.ContentType = "text/html";
 					var resStr = sw.ToString();
-					var buf3 = System.Text.Encoding.UTF8.GetBytes(resStr);
-					resp.ContentLength64 = buf3.Length;
-					resp.OutputStream.Write(buf3, 0, buf3.Length);
+					var buffer = System.Text.Encoding.UTF8.GetBytes(resStr);
+					resp.ContentLength64 = buffer.Length;
+					resp.OutputStream.Write(buffer, 0, buffer.Length);
 					resp.Close();
 					return;
 				}
@@ -338,10 +338,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 					}
 					catch (JsonException e)
 					{
-						var b = System.Text.Encoding.UTF8.GetBytes(e + string.Empty);
+						var buffer = System.Text.Encoding.UTF8.GetBytes(e + string.Empty);
 						resp.StatusCode = (int)HttpStatusCode.BadRequest;
-						resp.ContentLength64 = b.Length;
-						resp.OutputStream.Write(b, 0, b.Length);
+						resp.ContentLength64 = buffer.Length;
+						resp.OutputStream.Write(buffer, 0, buffer.Length);
 					}
 				}
 
@@ -356,9 +356,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 					resp.ContentType = "application/json";
 					js.Serialize(sw, res);
 					var s = sw.ToString();
-					var buf3 = System.Text.Encoding.UTF8.GetBytes(s);
-					resp.ContentLength64 = buf3.Length;
-					resp.OutputStream.Write(buf3, 0, buf3.Length);
+					var buffer = System.Text.Encoding.UTF8.GetBytes(s);
+					resp.ContentLength64 = buffer.Length;
+					resp.OutputStream.Write(buffer, 0, buffer.Length);
 				}
 			}
 			else
@@ -578,7 +578,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 			var uuid = c.ID.ToHexString();
 			var name = c.Name;
 
-			var entry = new HttpBrowserLinkerResponseEntry
+			var responseEntry = new HttpBrowserLinkerResponseEntry
 			{
 				Name = name,
 				Icon = cred.Icon,
@@ -596,22 +596,22 @@ namespace Daldevel.RemoteDesktopManager.Business
 				WebCustomAutoFillHtmlItem = cred.WebCustomAutoFillHtmlItem
 			};
 
-			resp.Entries.Add(entry);
+			resp.Entries.Add(responseEntry);
 			resp.Success = true;
 			resp.Id = r.Id;
 			SetResponseVerifier(resp, aes);
 
-			foreach (var entry1 in resp.Entries)
+			foreach (var entry in resp.Entries)
 			{
-				entry1.Name = Encrypt(entry1.Name, aes);
-				entry1.Login = Encrypt(entry1.Login, aes);
-				entry1.Uuid = Encrypt(entry1.Uuid, aes);
-				entry1.Password = Encrypt(entry1.Password, aes);
-				entry1.Otp = Encrypt(entry1.Otp, aes);
+				entry.Name = Encrypt(entry.Name, aes);
+				entry.Login = Encrypt(entry.Login, aes);
+				entry.Uuid = Encrypt(entry.Uuid, aes);
+				entry.Password = Encrypt(entry.Password, aes);
+				entry.Otp = Encrypt(entry.Otp, aes);
 
-				if (entry1.WebCustomAutoFillHtmlItem != null)
+				if (entry.WebCustomAutoFillHtmlItem != null)
 				{
-					foreach (var item in entry1.WebCustomAutoFillHtmlItem)
+					foreach (var item in entry.WebCustomAutoFillHtmlItem)
 					{
 						item.FormID = Encrypt(item.FormID, aes);
 						item.HtmlControlID = Encrypt(item.HtmlControlID, aes);
@@ -710,12 +710,12 @@ namespace Daldevel.RemoteDesktopManager.Business
 				resp.Id = r.Id;
 				SetResponseVerifier(resp, aes);
 
-				foreach (var entry1 in resp.Entries)
+				foreach (var responseEntry in resp.Entries)
 				{
-					entry1.Name = Encrypt(entry1.Name, aes);
-					entry1.Login = Encrypt(entry1.Login, aes);
-					entry1.Uuid = Encrypt(entry1.Uuid, aes);
-					entry1.Password = Encrypt(entry1.Password, aes);
+					responseEntry.Name = Encrypt(responseEntry.Name, aes);
+					responseEntry.Login = Encrypt(responseEntry.Login, aes);
+					responseEntry.Uuid = Encrypt(responseEntry.Uuid, aes);
+					responseEntry.Password = Encrypt(responseEntry.Password, aes);
 				}
 			}
 		}
