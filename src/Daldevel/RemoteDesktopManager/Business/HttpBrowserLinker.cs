@@ -27,7 +27,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 		#region Private methods
 
-		private static Connection[] FindMatchingEntries(HttpBrowserLinkerRequest r, Aes aes)
+		private static Connection[] FindMatchingEntries(HttpBrowserLinkerRequest request, Aes aes)
 		{
 			if (Kernel.OptionService.Options.IsDebugLevel(DebugLevel.HttpBrowserLinker))
 			{
@@ -42,7 +42,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 			string decryptedSubmitUrl = null;
 			try
             {
-				decryptedSubmitUrl = Decrypt(r.SubmitUrl, aes);
+				decryptedSubmitUrl = Decrypt(request.SubmitUrl, aes);
             }
 			catch
             {
@@ -52,7 +52,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             {
 				if (string.IsNullOrEmpty(decryptedSubmitUrl))
 				{
-					decryptedSubmitUrl = Decrypt(r.Url, aes);
+					decryptedSubmitUrl = Decrypt(request.Url, aes);
 				}
 				host = GetHost(decryptedSubmitUrl);
 				var port = GetPort(decryptedSubmitUrl);
@@ -64,9 +64,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 				return connectionList.ToArray(); // invalid
 			}
 
-			if (r.Realm != null)
+			if (request.Realm != null)
 			{
-				decryptedRealm = Decrypt(r.Realm, aes);
+				decryptedRealm = Decrypt(request.Realm, aes);
 				if (Kernel.OptionService.Options.IsDebugLevel(DebugLevel.HttpBrowserLinker))
 					LogManager.LogDebug($"FindMatchingEntries\r\realm: {decryptedRealm}", DebugLevel.HttpBrowserLinker);
 			}
@@ -85,7 +85,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 				var name = connection.Name;
 
-				var httpBrowserLinkerInfo = HttpBrowserLinkerInfoManager.GetHttpBrowserLinkerInfo(new Guid(r.Id));
+				var httpBrowserLinkerInfo = HttpBrowserLinkerInfoManager.GetHttpBrowserLinkerInfo(new Guid(request.Id));
 
 				if (decryptedRealm != null && httpBrowserLinkerInfo != null && httpBrowserLinkerInfo.Realm != decryptedRealm) continue;
 
@@ -370,7 +370,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 			resp.Close();
 		}
 
-		private void GetAllLoginsHandler(HttpBrowserLinkerRequest r, HttpBrowserLinkerResponse resp, Aes aes)
+		private void GetAllLoginsHandler(HttpBrowserLinkerRequest request, HttpBrowserLinkerResponse resp, Aes aes)
 		{
 			//Test Security
 			if (!SecurityManager.UserHasAccess(SecurityManager.GetCurrentLoggedInUser(), UserHasAccessMode.HttpIntegration))
@@ -384,12 +384,12 @@ namespace Daldevel.RemoteDesktopManager.Business
 				LogManager.LogDebug("GetAllLoginsHandler", DebugLevel.HttpBrowserLinker);
 			}
 
-			if (!VerifyRequest(r, aes))
+			if (!VerifyRequest(request, aes))
 			{
 				return;
 			}
 
-			if (Decrypt(r.ApplicationKey, aes) != Kernel.OptionService.OptionExtension.HttpBrowserLinkerApplicationKey)
+			if (Decrypt(request.ApplicationKey, aes) != Kernel.OptionService.OptionExtension.HttpBrowserLinkerApplicationKey)
 			{
 				LogManager.LogDebug("GetAllLoginsHandler: Application code is different", DebugLevel.HttpBrowserLinker);
 				return;
@@ -418,7 +418,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 			}
 
 			resp.Success = true;
-			resp.Id = r.Id;
+			resp.Id = request.Id;
 			SetResponseVerifier(resp, aes);
 
 			foreach (var entry in resp.Entries)
@@ -542,7 +542,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 			}
 		}
 
-		private void GetCredentialsHandler(HttpBrowserLinkerRequest r, HttpBrowserLinkerResponse resp, Aes aes)
+		private void GetCredentialsHandler(HttpBrowserLinkerRequest request, HttpBrowserLinkerResponse resp, Aes aes)
 		{
 			//Test Security
 			if (!SecurityManager.UserHasAccess(SecurityManager.GetCurrentLoggedInUser(), UserHasAccessMode.HttpIntegration))
@@ -556,18 +556,18 @@ namespace Daldevel.RemoteDesktopManager.Business
 				LogManager.LogDebug("GetCredentialsHandler", DebugLevel.HttpBrowserLinker);
 			}
 
-			if (!VerifyRequest(r, aes))
+			if (!VerifyRequest(request, aes))
 			{
 				return;
 			}
 
-			if (Decrypt(r.ApplicationKey, aes) != Kernel.OptionService.OptionExtension.HttpBrowserLinkerApplicationKey)
+			if (Decrypt(request.ApplicationKey, aes) != Kernel.OptionService.OptionExtension.HttpBrowserLinkerApplicationKey)
 			{
 				LogManager.LogDebug("GetCredentialsHandler: Application code is different", DebugLevel.HttpBrowserLinker);
 				return;
 			}
 
-			var c = FindConnection(r.Uuid.FromHexString());
+			var c = FindConnection(request.Uuid.FromHexString());
 			if (!SearchEntries().Contains(c) || SecurityRoleManager.CanExecute(c) != CanExecuteResult.Allowed)
 			{
 				return;
@@ -598,7 +598,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 			resp.Entries.Add(responseEntry);
 			resp.Success = true;
-			resp.Id = r.Id;
+			resp.Id = request.Id;
 			SetResponseVerifier(resp, aes);
 
 			foreach (var entry in resp.Entries)
@@ -623,52 +623,52 @@ namespace Daldevel.RemoteDesktopManager.Business
 			}
 		}
 
-		private void GetLoginsCountHandler(HttpBrowserLinkerRequest r, HttpBrowserLinkerResponse resp, Aes aes)
+		private void GetLoginsCountHandler(HttpBrowserLinkerRequest request, HttpBrowserLinkerResponse resp, Aes aes)
 		{
 			if (Kernel.OptionService.Options.IsDebugLevel(DebugLevel.HttpBrowserLinker))
 			{
 				LogManager.LogDebug("GetLoginsCountHandler", DebugLevel.HttpBrowserLinker);
 			}
 
-			if (!VerifyRequest(r, aes))
+			if (!VerifyRequest(request, aes))
 			{
 				return;
 			}
 
-			if (Decrypt(r.ApplicationKey, aes) != Kernel.OptionService.OptionExtension.HttpBrowserLinkerApplicationKey)
+			if (Decrypt(request.ApplicationKey, aes) != Kernel.OptionService.OptionExtension.HttpBrowserLinkerApplicationKey)
 			{
 				LogManager.LogDebug("GetLoginsCountHandler: Application code is different", DebugLevel.HttpBrowserLinker);
 				return;
 			}
 
 			resp.Success = true;
-			resp.Id = r.Id;
+			resp.Id = request.Id;
 
-			var entries = FindMatchingEntries(r, aes);
+			var entries = FindMatchingEntries(request, aes);
 			resp.Count = entries != null ? entries.Length : 0;
 
 			SetResponseVerifier(resp, aes);
 		}
 
-		private void GetLoginsHandler(HttpBrowserLinkerRequest r, HttpBrowserLinkerResponse resp, Aes aes)
+		private void GetLoginsHandler(HttpBrowserLinkerRequest request, HttpBrowserLinkerResponse resp, Aes aes)
 		{
 			if (Kernel.OptionService.Options.IsDebugLevel(DebugLevel.HttpBrowserLinker))
 			{
 				LogManager.LogDebug("GetLoginsHandler", DebugLevel.HttpBrowserLinker);
 			}
 
-			if (!VerifyRequest(r, aes))
+			if (!VerifyRequest(request, aes))
 			{
 				return;
 			}
 
-			if (Decrypt(r.ApplicationKey, aes) != Kernel.OptionService.OptionExtension.HttpBrowserLinkerApplicationKey)
+			if (Decrypt(request.ApplicationKey, aes) != Kernel.OptionService.OptionExtension.HttpBrowserLinkerApplicationKey)
 			{
 				LogManager.LogDebug("GetLoginsHandler: Application code is different", DebugLevel.HttpBrowserLinker);
 				return;
 			}
 
-			var entries = FindMatchingEntries(r, aes);
+			var entries = FindMatchingEntries(request, aes);
 
 			var entry = GetSingleConnection(entries);
 
@@ -707,7 +707,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 				}
 
 				resp.Success = true;
-				resp.Id = r.Id;
+				resp.Id = request.Id;
 				SetResponseVerifier(resp, aes);
 
 				foreach (var responseEntry in resp.Entries)
@@ -954,7 +954,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 			return items.ToArray();
 		}
 
-		private void GetWebLoginsHandler(HttpBrowserLinkerRequest r, HttpBrowserLinkerResponse resp, Aes aes)
+		private void GetWebLoginsHandler(HttpBrowserLinkerRequest request, HttpBrowserLinkerResponse resp, Aes aes)
 		{
 			//Test Security
 			if (!SecurityManager.UserHasAccess(SecurityManager.GetCurrentLoggedInUser(), UserHasAccessMode.HttpIntegration))
@@ -968,18 +968,18 @@ namespace Daldevel.RemoteDesktopManager.Business
 				LogManager.LogDebug("GetWebLoginsHandler", DebugLevel.HttpBrowserLinker);
 			}
 
-			if (!VerifyRequest(r, aes))
+			if (!VerifyRequest(request, aes))
 			{
 				return;
 			}
 
-			if (Decrypt(r.ApplicationKey, aes) != Kernel.OptionService.OptionExtension.HttpBrowserLinkerApplicationKey)
+			if (Decrypt(request.ApplicationKey, aes) != Kernel.OptionService.OptionExtension.HttpBrowserLinkerApplicationKey)
 			{
 				LogManager.LogDebug("GetWebLoginsHandler: Application code is different", DebugLevel.HttpBrowserLinker);
 				return;
 			}
 
-			var entries = FindMatchingEntries(r, aes);
+			var entries = FindMatchingEntries(request, aes);
 
 			if (entries.Length != 0)
 			{
@@ -1011,7 +1011,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 				}
 
 				resp.Success = true;
-				resp.Id = r.Id;
+				resp.Id = request.Id;
 				SetResponseVerifier(resp, aes);
 
 				foreach (var entry in resp.Entries)
@@ -1042,26 +1042,26 @@ namespace Daldevel.RemoteDesktopManager.Business
 			}
 		}
 
-		private HttpBrowserLinkerResponse ProcessRequest(HttpBrowserLinkerRequest r, HttpListenerResponse resp)
+		private HttpBrowserLinkerResponse ProcessRequest(HttpBrowserLinkerRequest request, HttpListenerResponse resp)
 		{
-			var response = new HttpBrowserLinkerResponse(r.RequestType);
+			var response = new HttpBrowserLinkerResponse(request.RequestType);
 
 			using (var aes = new AesManaged())
 			{
 				aes.Mode = CipherMode.CBC;
 				aes.Padding = PaddingMode.PKCS7;
 
-				RequestHandler h = null;
-				if (r.RequestType != null)
+				RequestHandler handler = null;
+				if (request.RequestType != null)
 				{
-					handlers.TryGetValue(r.RequestType, out h);
+					handlers.TryGetValue(request.RequestType, out handler);
 				}
 
-				if (h != null)
+				if (handler != null)
 				{
 					try
 					{
-						h(r, response, aes);
+						handler(request, response, aes);
 					}
 					catch (Exception e)
 					{
@@ -1071,7 +1071,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 				}
 				else
 				{
-					response.Error = "Unknown command: " + r.RequestType;
+					response.Error = "Unknown command: " + request.RequestType;
 					resp.StatusCode = (int)HttpStatusCode.BadRequest;
 				}
 			}
@@ -1380,7 +1380,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 		// basic verification to see if the incoming requests are from a trusted source.
 		// This uses a AES key received when a association is requested.
 		// This secures the messages
-		private static bool TestRequestVerifier(HttpBrowserLinkerRequest r, Aes aes, string key)
+		private static bool TestRequestVerifier(HttpBrowserLinkerRequest request, Aes aes, string key)
 		{
 			if (Kernel.OptionService.Options.IsDebugLevel(DebugLevel.HttpBrowserLinker))
 			{
@@ -1393,10 +1393,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 			}
 
 			bool ret = false;
-			var encryptedVerifierBytes = StringUtils.DecodeBase64(r.Verifier);
+			var encryptedVerifierBytes = StringUtils.DecodeBase64(request.Verifier);
 
 			aes.Key = StringUtils.DecodeBase64(key);
-			aes.IV = StringUtils.DecodeBase64(r.Nonce);
+			aes.IV = StringUtils.DecodeBase64(request.Nonce);
 
 			using (var decryptor = aes.CreateDecryptor())
 			{
@@ -1404,7 +1404,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 				{
 					var plainText = decryptor.TransformFinalBlock(encryptedVerifierBytes, 0, encryptedVerifierBytes.Length);
 
-					ret = Encoding.UTF8.GetString(plainText) == r.Nonce;
+					ret = Encoding.UTF8.GetString(plainText) == request.Nonce;
 				}
 				catch (CryptographicException)
 				{
