@@ -913,10 +913,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 				return connection;
 			}
 
-			Kernel.UIService.Invoke(new Action(() =>
+			Kernel.UIService.Invoke(() =>
 			{
 				connection = Kernel.UIService.ShowSelectEntry(connections.ToArray(), false);
-			}));
+			});
 
 			if (connection != null)
 			{
