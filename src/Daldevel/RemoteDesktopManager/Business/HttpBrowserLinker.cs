@@ -1283,7 +1283,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 							}
 
 							Kernel.DataEntryConnectionTypeService.TouchLoginCredentials(connection, null);
-							Kernel.ConnectionService.SaveConnection(Kernel.ConnectionService.DataSource, connection, null, default(ConnectionDataSourceDestination), true);
+							Kernel.ConnectionService.SaveConnection(Kernel.ConnectionService.DataSource, connection, null, ConnectionDataSourceDestination.Current, true);
 							RefreshView();
 						}
 					}
@@ -1524,7 +1524,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 		public void AddConnection(Connection connection)
 		{
-			Kernel.ConnectionService.SaveConnection(Kernel.ConnectionService.DataSource, connection, null, default(ConnectionDataSourceDestination), true);
+			Kernel.ConnectionService.SaveConnection(Kernel.ConnectionService.DataSource, connection, null, ConnectionDataSourceDestination.Current, true);
 		}
 
 		public Connection FindConnection(Guid connectionID)
