@@ -1,7 +1,6 @@
 using System;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Forms;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -17,12 +16,12 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public override void Close()
         {
-            EmbeddedViewService.Close(EmbeddedContainer as IForm);
+            EmbeddedViewService.Close(EmbeddedContainer);
         }
 
         public override void Focus()
         {
-            UIService.FrmMain.ActivateMdiChild(EmbeddedContainer as IForm);
+            UIService.FrmMain.ActivateMdiChild(EmbeddedContainer);
         }
     }
 }
