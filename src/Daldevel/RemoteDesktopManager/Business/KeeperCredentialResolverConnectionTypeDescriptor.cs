@@ -46,11 +46,11 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
 
 
-            var uie = Kernel.UIService.ShowSelectKeeperEntry(username, password);
-            if (uie.Canceled || uie.SelectedEntry == null) 
+            var result = Kernel.UIService.ShowSelectKeeperEntry(username, password);
+            if (result.Canceled || result.SelectedEntry == null) 
                 return new CredentialDynamicParameterBrowseResult(false);
 
-            return new CredentialDynamicParameterBrowseResult(true, uie.SelectedEntry.Uid, uie.SelectedEntry.Title);
+            return new CredentialDynamicParameterBrowseResult(true, result.SelectedEntry.Uid, result.SelectedEntry.Title);
         }
 
 
