@@ -131,38 +131,38 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 
                 if (connection.Terminal.SSHGatewayPrivateKeyType == PrivateKeyType.MyPersonalPrivateKeys)
                 {
-                    var r = TemplateManager.CreateMyPersonalPrivateKey(false);
-                    connection.Terminal.SSHGatewayPrivateKeyType = r.Credentials.PrivateKeyType;
-                    connection.Terminal.SSHGatewayPrivateKeyData = r.Credentials.PrivateKeyData;
-                    connection.Terminal.SSHGatewayPrivateKeyFileName = r.Credentials.PrivateKeyFileName;
-                    connection.Terminal.SSHGatewayPrivateKeyPassPhrase = r.Credentials.PrivateKeyPassPhrase;
-                    connection.Terminal.SSHGatewayPrivateKeyPromptForPassPhrase = r.Credentials.PrivateKeyPromptForPassPhrase;
+                    var personalKeyConnection = TemplateManager.CreateMyPersonalPrivateKey(false);
+                    connection.Terminal.SSHGatewayPrivateKeyType = personalKeyConnection.Credentials.PrivateKeyType;
+                    connection.Terminal.SSHGatewayPrivateKeyData = personalKeyConnection.Credentials.PrivateKeyData;
+                    connection.Terminal.SSHGatewayPrivateKeyFileName = personalKeyConnection.Credentials.PrivateKeyFileName;
+                    connection.Terminal.SSHGatewayPrivateKeyPassPhrase = personalKeyConnection.Credentials.PrivateKeyPassPhrase;
+                    connection.Terminal.SSHGatewayPrivateKeyPromptForPassPhrase = personalKeyConnection.Credentials.PrivateKeyPromptForPassPhrase;
                     
-                    if (!string.IsNullOrEmpty(r.Credentials.PrivateKeyOverrideUsername))
+                    if (!string.IsNullOrEmpty(personalKeyConnection.Credentials.PrivateKeyOverrideUsername))
                     {
-                        terminal.JumpUser = r.Credentials.PrivateKeyOverrideUsername;
+                        terminal.JumpUser = personalKeyConnection.Credentials.PrivateKeyOverrideUsername;
                     }
 
-                    if (!string.IsNullOrEmpty(r.Credentials.PrivateKeyOverridePassword))
+                    if (!string.IsNullOrEmpty(personalKeyConnection.Credentials.PrivateKeyOverridePassword))
                     {
-                        terminal.JumpPassword = r.Credentials.PrivateKeyOverridePassword.ToSecretString();
+                        terminal.JumpPassword = personalKeyConnection.Credentials.PrivateKeyOverridePassword.ToSecretString();
                     }
                 }
 
-                DataPrivateKey key3 = connection.Terminal.ToSSHGatewayPrivateKey();
+                DataPrivateKey gatewayKey = connection.Terminal.ToSSHGatewayPrivateKey();
 
-                if (key3 != null && key3.PrivateKeyType != PrivateKeyType.None)
+                if (gatewayKey != null && gatewayKey.PrivateKeyType != PrivateKeyType.None)
                 {
-                    if (key3.PrivateKeyType == PrivateKeyType.Data)
+                    if (gatewayKey.PrivateKeyType == PrivateKeyType.Data)
                     {
-                        if (!string.IsNullOrEmpty(key3.PrivateKeyData))
+                        if (!string.IsNullOrEmpty(gatewayKey.PrivateKeyData))
                         {
-                            terminal.JumpKeyData = key3.PrivateKeyData;
+                            terminal.JumpKeyData = gatewayKey.PrivateKeyData;
                         }
                     }
                     else
                     {
-                        terminal.JumpKeyFilePath = key3.PrivateKeyFileName;
+                        terminal.JumpKeyFilePath = gatewayKey.PrivateKeyFileName;
                     }
 
                     if (!string.IsNullOrEmpty(terminal.JumpKeyFilePath) || !string.IsNullOrEmpty(terminal.JumpKeyData))
