@@ -83,7 +83,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
             if (connection.Terminal.UseSSHGateway)
             {
                 terminal.JumpHost = connection.Terminal.SSHGatewayHost;
-                terminal.JumpPort = (int)(connection.Terminal.SSHGatewayPort > 0 ? connection.Terminal.SSHGatewayPort : 22);
+                terminal.JumpPort = connection.Terminal.SSHGatewayPort > 0 ? connection.Terminal.SSHGatewayPort : 22;
 
                 CredentialModeInfo sshGatewayCredential = ResolveSSHGatewayCredentials(connection);
 
@@ -401,7 +401,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
             catch (Exception ex)
             {
                 LogManager.LogSilentError(ex);
-                return default;
+                return null;
             }
         }
 
