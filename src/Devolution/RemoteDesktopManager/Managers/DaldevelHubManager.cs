@@ -140,8 +140,8 @@ namespace Devolution.RemoteDesktopManager.Managers
             }
 
             LucidTokens tokens = new LucidTokens() { AccessToken = cloudClient.BearerToken, RefreshToken = cloudClient.RefreshToken };
-            CloudManager.DaldevelLoginAuthenticationParameters rest = CloudManager.GetLoginParameters();
-            LucidContext context = new LucidContext(rest.ClientID, tokens, rest.Authority);
+            CloudManager.DaldevelLoginAuthenticationParameters loginParameters = CloudManager.GetLoginParameters();
+            LucidContext context = new LucidContext(loginParameters.ClientID, tokens, loginParameters.Authority);
             context.OnUpdateLucidTokens += (sender, lucidTokens) => { cloudClient.UpdateTokens(lucidTokens); };
 
             Daldevel.Hub.Interoperability.Entities.Instances.HubInstance instance;
