@@ -28,24 +28,24 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (currentProviderName == null)
                 {
 
-                    DataSourceSettings s = null;
+                    DataSourceSettings settings = null;
 
                     if (Kernel.DataSourceService.DataSourceSettings != null)
                     {
-                        s = Kernel.DataSourceService.DataSourceSettings;
+                        settings = Kernel.DataSourceService.DataSourceSettings;
                     }
-                    if (s == null)
+                    if (settings == null)
                     {
                         currentProviderName = string.Empty;
 
                     }
-                    else if (string.IsNullOrEmpty(s.SecurityProviderName))
+                    else if (string.IsNullOrEmpty(settings.SecurityProviderName))
                     {
                         currentProviderName = string.Empty;
                     }
                     else
                     {
-                        currentProviderName = s.SecurityProviderName;
+                        currentProviderName = settings.SecurityProviderName;
                     }
                 }
 
