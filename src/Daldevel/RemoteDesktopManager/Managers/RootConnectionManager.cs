@@ -1,3 +1,4 @@
+using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Exceptions;
 
@@ -32,7 +33,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static Connection[] GetFavorites(FavoriteView view)
         {
-            return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(Kernel.ConnectionService.ConnectionWithSubConnections, c => c.IsFavorite));
+            return Kernel.ConnectionService.ConnectionWithSubConnections.Where(c => c.IsFavorite).ToArray();
         }
     }
 
