@@ -19,7 +19,7 @@ namespace Client.Windows
         public AskMasterKeyWindow()
             : this(BuilderHelper.CreateBuilder("Windows.AskMasterKeyWindow"))
         {
-            imgDatasourceLock.Pixbuf = (Pixbuf)ImageResources.RibbonLockLarge;
+            imgDatasourceLock.Pixbuf = ImageResources.RibbonLockLarge;
         }
 
         private AskMasterKeyWindow(Builder builder) : base(builder.GetObject("AskMasterKeyWindow").Handle)
