@@ -588,8 +588,7 @@ namespace Client.Windows
 
         private int GetSelectedCategory()
         {
-            var treeModel = this.tvFilters.Model;
-            if (this.tvFilters.Selection.GetSelected(out treeModel, out var treeIter))
+            if (this.tvFilters.Selection.GetSelected(out var treeModel, out var treeIter))
             {
                 return (int)treeModel.GetValue(treeIter, 2);
             }
