@@ -92,7 +92,7 @@ namespace Client.Windows
 
         private static bool IsEmpty(string s)
         {
-            return (((s == null) || string.IsNullOrEmpty(s.Replace("\r\n", " ").Trim())));
+            return s == null || string.IsNullOrEmpty(s.Replace("\r\n", " ").Trim());
         }
 
         private void OnCancel(object sender, EventArgs args)
@@ -130,7 +130,7 @@ namespace Client.Windows
 
         private void SetControlStates()
         {
-            this.butOk.Sensitive = ((IsEmpty(this.Comment) && this.isRequired) == false) && ((IsEmpty(this.TicketNumber) && this.isTicketRequired) == false);
+            this.butOk.Sensitive = !(IsEmpty(this.Comment) && this.isRequired) && !(IsEmpty(this.TicketNumber) && this.isTicketRequired);
         }
     }
 }

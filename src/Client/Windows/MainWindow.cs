@@ -681,7 +681,6 @@ namespace Client.Windows
             {
                 personalConnectionTreeView.ConnectionTree.SelectConnection(activeSessionConnection);
             }
-            return;
         }
 
         void OnToggleTopPane(object sender, EventArgs args)
