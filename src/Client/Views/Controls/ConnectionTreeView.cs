@@ -296,13 +296,13 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 				isFiltered = false;
 				model?.Foreach((m, path, iter)  =>
 							   {
-								   Connection connection = (m.GetValue(iter, 2) as Connection) ??
-														   (m.GetValue(iter, 2) as StringTag is StringTag tag
+								   Connection connection = (m.GetValue(iter, CONN_TREE_COLUMN_TAG) as Connection) ??
+														   (m.GetValue(iter, CONN_TREE_COLUMN_TAG) as StringTag is StringTag tag
 																? FindConnectionGroup(tag.Value, false)
 																: null);
 
 								   var isVisible = IsIncluded(connection);
-								   m.SetValue(iter, 3, isVisible);
+								   m.SetValue(iter, CONN_TREE_COLUMN_VISIBLE, isVisible);
 								   visibleConnections.Add(connection);
 								   return false;
 							   });
@@ -310,21 +310,21 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 				isFiltered = true;
 				model?.Foreach((m, path, iter) =>
 				               {
-					               Connection connection = (m.GetValue(iter, 2) as Connection) ??
-					                                       (m.GetValue(iter, 2) as StringTag is StringTag tag
+					               Connection connection = (m.GetValue(iter, CONN_TREE_COLUMN_TAG) as Connection) ??
+					                                       (m.GetValue(iter, CONN_TREE_COLUMN_TAG) as StringTag is StringTag tag
 						                                        ? FindConnectionGroup(tag.Value, false)
 						                                        : null);
 
 					               bool isIncluded = connection != null && connection.IsChild && !OptionManager.Options.IncludeSubConnectionsInFilter ? false : IsIncluded(connection);
 
-					               m.SetValue(iter, 3, isIncluded);
+					               m.SetValue(iter, CONN_TREE_COLUMN_VISIBLE, isIncluded);
 
 					               if (isIncluded) {
 						               //Found the first visible node, so we search the parent node
 						               if (firstConnectionFound == null) firstConnectionFound = connection;
 						               visibleConnections.Add(connection);
 						               while (m.IterParent(out TreeIter parentIter, iter)) {
-							               m.SetValue(parentIter, 3, true);
+							               m.SetValue(parentIter, CONN_TREE_COLUMN_VISIBLE, true);
 							               iter = parentIter;
 						               }
 					               }
@@ -332,8 +332,8 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 				               });
 			}
 			
-			ConnectionStore.SetValue(SessionsRoot, 3, true);
-			ConnectionStore.SetValue(SessionsRoot, 1, GetRootText());
+			ConnectionStore.SetValue(SessionsRoot, CONN_TREE_COLUMN_VISIBLE, true);
+			ConnectionStore.SetValue(SessionsRoot, CONN_TREE_COLUMN_NAME, GetRootText());
 
 			(Model as TreeModelFilter)?.Refilter();
 			if(isFiltered)
@@ -625,9 +625,9 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 			
 			if (!GetConnectionIter(id, groupName, remoteAppName, out TreeIter iter)) return;
 			
-			if (ConnectionStore.GetValue(iter, 2) is Connection connection) {
+			if (ConnectionStore.GetValue(iter, CONN_TREE_COLUMN_TAG) is Connection connection) {
 				var pixbuf = ImageManager.GetSmallImage(ImageManager.GetImageIndex(connection)).ToPixbuf();
-				ConnectionStore.SetValue(iter, 0, pixbuf);
+				ConnectionStore.SetValue(iter, CONN_TREE_COLUMN_IMAGE, pixbuf);
 			}
 		}
 
@@ -653,10 +653,10 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 			var store = ConnectionStore;
 
 			Pixbuf pixbuf = GetGroupImage(connectionGroup);
-			store.SetValue(treeNode, 0, pixbuf);
+			store.SetValue(treeNode, CONN_TREE_COLUMN_IMAGE, pixbuf);
 
 			if (connectionGroup.GroupMain != connectionGroup.GroupNameFormatted) {
-				store.SetValue(treeNode, 1, connectionGroup.GroupNameFormatted);
+				store.SetValue(treeNode, CONN_TREE_COLUMN_NAME, connectionGroup.GroupNameFormatted);
 			}
 		}
 
@@ -959,7 +959,7 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 		}
 
 		private void SetNodeConnected(TreeIter node) {
-			ConnectionStore?.SetValue(node, 0, ImageResources.StatusConnectedSmall.ToPixbuf());
+			ConnectionStore?.SetValue(node, CONN_TREE_COLUMN_IMAGE, ImageResources.StatusConnectedSmall.ToPixbuf());
 		}
 
 		void ITreeConnectionSource.ExpandAll()
