@@ -297,7 +297,7 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 				model?.Foreach((m, path, iter)  =>
 							   {
 								   Connection connection = (m.GetValue(iter, CONN_TREE_COLUMN_TAG) as Connection) ??
-														   (m.GetValue(iter, CONN_TREE_COLUMN_TAG) as StringTag is StringTag tag
+														   (m.GetValue(iter, CONN_TREE_COLUMN_TAG) is StringTag tag
 																? FindConnectionGroup(tag.Value, false)
 																: null);
 
@@ -311,7 +311,7 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 				model?.Foreach((m, path, iter) =>
 				               {
 					               Connection connection = (m.GetValue(iter, CONN_TREE_COLUMN_TAG) as Connection) ??
-					                                       (m.GetValue(iter, CONN_TREE_COLUMN_TAG) as StringTag is StringTag tag
+					                                       (m.GetValue(iter, CONN_TREE_COLUMN_TAG) is StringTag tag
 						                                        ? FindConnectionGroup(tag.Value, false)
 						                                        : null);
 
