@@ -345,17 +345,17 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 			
 
 			//Try to maintain the selection of Connection Entry
-			System.Collections.Generic.List<Connection> connectionsToSelect = new List<Connection>();
+			List<Connection> connectionsToSelect = new List<Connection>();
 			
 			foreach (Connection c in selectedConnections) {
 				if (visibleConnections.Contains(c))
 					connectionsToSelect.Add(c);
 			}
-			if(System.Linq.Enumerable.Any(connectionsToSelect))
+			if(connectionsToSelect.Any())
 				SelectConnections(connectionsToSelect.ToArray());
 			//Otherwise select the first connection found
 			if (Selection.CountSelectedRows() < 1) {
-				if (!System.Linq.Enumerable.Any(visibleConnections)) {
+				if (!visibleConnections.Any()) {
 					Selection.SelectPath(ConnectionStore.GetPath(SessionsRoot));
 				} else {
 					if (firstConnectionFound != null)
@@ -463,7 +463,7 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 		/// <param name="connections">The connections.</param>
 		public void LoadConnectionList(Connection[] connections, bool saveState = true) {
 			Connection currentConnection = CurrentConnection;
-			if (firstLoadDone & saveState) {
+			if (firstLoadDone && saveState) {
 				if(ViewMode != ConnectionViewMode.Favorite)
 					ConnectionTreeStateHelper.SaveState();
 			}
