@@ -294,7 +294,7 @@ namespace Client.Views.Connections.GroupSettings
                 try
                 {
                     var result = selectionDlg.Run();
-                    if (result != -3) // user hasn't accepted
+                    if (result != (int)Gtk.ResponseType.Accept) // user hasn't accepted
                     {
                         return;
                     }
@@ -313,7 +313,7 @@ namespace Client.Views.Connections.GroupSettings
             try
             {
                 var result2 = editor.Run();
-                if (result2 != -3) // user hasn't accepted
+                if (result2 != (int)Gtk.ResponseType.Accept) // user hasn't accepted
                 {
                     return;
                 }
