@@ -270,8 +270,8 @@ namespace Client.Views.Connections.GroupSettings
                     }
                 }
 
-                var iterator = 0;
-                while(store.IterNthChild(out var iter, iterator++))
+                var index = 0;
+                while(store.IterNthChild(out var iter, index++))
                 {
                     var connection = (Connection) store.GetValue(iter, COLUMN_CREDENTIAL_VALUE);
                     if (selectedConnection.ID == connection.ID)
@@ -312,8 +312,8 @@ namespace Client.Views.Connections.GroupSettings
                 false, true);
             try
             {
-                var result2 = editor.Run();
-                if (result2 != (int)Gtk.ResponseType.Accept) // user hasn't accepted
+                var result = editor.Run();
+                if (result != (int)Gtk.ResponseType.Accept) // user hasn't accepted
                 {
                     return;
                 }
@@ -480,16 +480,16 @@ namespace Client.Views.Connections.GroupSettings
 
             var list = mode == CredentialSourceMode.Source ? UIHelper.GetAvailableCredentials() : UIHelper.GetAvailablePersonalCredentials();
 
-            var i = true;
+            var isFirst = true;
             foreach (var c in list)
             {
                 var iter = store?.AppendValues(c.NameFull, c) ?? Gtk.TreeIter.Zero;
 
-                if (i || c.NameFull == this.Connection.CredentialConnectionSavedPath)
+                if (isFirst || c.NameFull == this.Connection.CredentialConnectionSavedPath)
                 {
                     this.cbCredentials.SetActiveIter(iter);
                 }
-                i = false;
+                isFirst = false;
             }
         }
 
