@@ -811,11 +811,11 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 			return !connectionIter.Equals(TreeIter.Zero);
 		}
 
-		private Connection[] GetGroupConnections(ITreeModel model, TreeIter nodeParam, bool includeConnectionGroup) {
+		private Connection[] GetGroupConnections(ITreeModel model, TreeIter node, bool includeConnectionGroup) {
 			List<Connection> list = new List<Connection>();
 
 			if (includeConnectionGroup) {
-				if (model.GetValue(nodeParam, CONN_TREE_COLUMN_TAG) is StringTag tag) {
+				if (model.GetValue(node, CONN_TREE_COLUMN_TAG) is StringTag tag) {
 					var value = FindConnectionGroup(tag.Value, true);
 					if (value != null) {
 						list.Add(value);
@@ -827,10 +827,10 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 				}
 			}
 
-			if (model.IterHasChild(nodeParam)) {
-				int i, count = model.IterNChildren(nodeParam);
+			if (model.IterHasChild(node)) {
+				int i, count = model.IterNChildren(node);
 				for (i = 0; i < count; i++) {
-					if (!model.IterNthChild(out TreeIter iter, nodeParam, i)) break;
+					if (!model.IterNthChild(out TreeIter iter, node, i)) break;
 					if (!(model.GetValue(iter, CONN_TREE_COLUMN_TAG) is Connection connection)) {
 						Connection[] groupConnections = GetGroupConnections(model, iter, includeConnectionGroup);
 						if (groupConnections.Length != 0) {
