@@ -38,7 +38,7 @@ namespace Client.Views.Connections.GroupSettings
 
             this.conn = connection;
 
-            this.imgShowPassword.Pixbuf = (Gdk.Pixbuf)ImageResources.RibbonViewSmall;
+            this.imgShowPassword.Pixbuf = ImageResources.RibbonViewSmall;
 
             this.LoadSettings(connection);
         }
@@ -56,12 +56,12 @@ namespace Client.Views.Connections.GroupSettings
         {
             if (this.txtPassword.Visibility)
             {
-                this.imgShowPassword.Pixbuf = (Gdk.Pixbuf)ImageResources.RibbonViewSmall;
+                this.imgShowPassword.Pixbuf = ImageResources.RibbonViewSmall;
                 this.txtPassword.Visibility = false;
             }
             else
             {
-                this.imgShowPassword.Pixbuf = (Gdk.Pixbuf)ImageResources.RibbonLockSmall;
+                this.imgShowPassword.Pixbuf = ImageResources.RibbonLockSmall;
                 this.txtPassword.Visibility = true;
             }           
         }
