@@ -296,13 +296,13 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 				isFiltered = false;
 				model?.Foreach((m, path, iter)  =>
 							   {
-								   Connection connection = (m.GetValue(iter, 2) as Connection) ??
-														   (m.GetValue(iter, 2) as StringTag is StringTag tag
+								   Connection connection = (m.GetValue(iter, CONN_TREE_COLUMN_TAG) as Connection) ??
+														   (m.GetValue(iter, CONN_TREE_COLUMN_TAG) is StringTag tag
 																? FindConnectionGroup(tag.Value, false)
 																: null);
 
 								   var isVisible = IsIncluded(connection);
-								   m.SetValue(iter, 3, isVisible);
+								   m.SetValue(iter, CONN_TREE_COLUMN_VISIBLE, isVisible);
 								   visibleConnections.Add(connection);
 								   return false;
 							   });
@@ -310,21 +310,21 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 				isFiltered = true;
 				model?.Foreach((m, path, iter) =>
 				               {
-					               Connection connection = (m.GetValue(iter, 2) as Connection) ??
-					                                       (m.GetValue(iter, 2) as StringTag is StringTag tag
+					               Connection connection = (m.GetValue(iter, CONN_TREE_COLUMN_TAG) as Connection) ??
+					                                       (m.GetValue(iter, CONN_TREE_COLUMN_TAG) is StringTag tag
 						                                        ? FindConnectionGroup(tag.Value, false)
 						                                        : null);
 
 					               bool isIncluded = connection != null && connection.IsChild && !OptionManager.Options.IncludeSubConnectionsInFilter ? false : IsIncluded(connection);
 
-					               m.SetValue(iter, 3, isIncluded);
+					               m.SetValue(iter, CONN_TREE_COLUMN_VISIBLE, isIncluded);
 
 					               if (isIncluded) {
 						               //Found the first visible node, so we search the parent node
 						               if (firstConnectionFound == null) firstConnectionFound = connection;
 						               visibleConnections.Add(connection);
 						               while (m.IterParent(out TreeIter parentIter, iter)) {
-							               m.SetValue(parentIter, 3, true);
+							               m.SetValue(parentIter, CONN_TREE_COLUMN_VISIBLE, true);
 							               iter = parentIter;
 						               }
 					               }
@@ -332,8 +332,8 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 				               });
 			}
 			
-			ConnectionStore.SetValue(SessionsRoot, 3, true);
-			ConnectionStore.SetValue(SessionsRoot, 1, GetRootText());
+			ConnectionStore.SetValue(SessionsRoot, CONN_TREE_COLUMN_VISIBLE, true);
+			ConnectionStore.SetValue(SessionsRoot, CONN_TREE_COLUMN_NAME, GetRootText());
 
 			(Model as TreeModelFilter)?.Refilter();
 			if(isFiltered)
@@ -345,17 +345,17 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 			
 
 			//Try to maintain the selection of Connection Entry
-			System.Collections.Generic.List<Connection> connectionsToSelect = new List<Connection>();
+			List<Connection> connectionsToSelect = new List<Connection>();
 			
 			foreach (Connection c in selectedConnections) {
 				if (visibleConnections.Contains(c))
 					connectionsToSelect.Add(c);
 			}
-			if(System.Linq.Enumerable.Any(connectionsToSelect))
+			if(connectionsToSelect.Any())
 				SelectConnections(connectionsToSelect.ToArray());
 			//Otherwise select the first connection found
 			if (Selection.CountSelectedRows() < 1) {
-				if (!System.Linq.Enumerable.Any(visibleConnections)) {
+				if (!visibleConnections.Any()) {
 					Selection.SelectPath(ConnectionStore.GetPath(SessionsRoot));
 				} else {
 					if (firstConnectionFound != null)
@@ -463,7 +463,7 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 		/// <param name="connections">The connections.</param>
 		public void LoadConnectionList(Connection[] connections, bool saveState = true) {
 			Connection currentConnection = CurrentConnection;
-			if (firstLoadDone & saveState) {
+			if (firstLoadDone && saveState) {
 				if(ViewMode != ConnectionViewMode.Favorite)
 					ConnectionTreeStateHelper.SaveState();
 			}
@@ -625,9 +625,9 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 			
 			if (!GetConnectionIter(id, groupName, remoteAppName, out TreeIter iter)) return;
 			
-			if (ConnectionStore.GetValue(iter, 2) is Connection connection) {
+			if (ConnectionStore.GetValue(iter, CONN_TREE_COLUMN_TAG) is Connection connection) {
 				var pixbuf = ImageManager.GetSmallImage(ImageManager.GetImageIndex(connection)).ToPixbuf();
-				ConnectionStore.SetValue(iter, 0, pixbuf);
+				ConnectionStore.SetValue(iter, CONN_TREE_COLUMN_IMAGE, pixbuf);
 			}
 		}
 
@@ -653,10 +653,10 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 			var store = ConnectionStore;
 
 			Pixbuf pixbuf = GetGroupImage(connectionGroup);
-			store.SetValue(treeNode, 0, pixbuf);
+			store.SetValue(treeNode, CONN_TREE_COLUMN_IMAGE, pixbuf);
 
 			if (connectionGroup.GroupMain != connectionGroup.GroupNameFormatted) {
-				store.SetValue(treeNode, 1, connectionGroup.GroupNameFormatted);
+				store.SetValue(treeNode, CONN_TREE_COLUMN_NAME, connectionGroup.GroupNameFormatted);
 			}
 		}
 
@@ -811,11 +811,11 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 			return !connectionIter.Equals(TreeIter.Zero);
 		}
 
-		private Connection[] GetGroupConnections(ITreeModel model, TreeIter nodeParam, bool includeConnectionGroup) {
+		private Connection[] GetGroupConnections(ITreeModel model, TreeIter node, bool includeConnectionGroup) {
 			List<Connection> list = new List<Connection>();
 
 			if (includeConnectionGroup) {
-				if (model.GetValue(nodeParam, CONN_TREE_COLUMN_TAG) is StringTag tag) {
+				if (model.GetValue(node, CONN_TREE_COLUMN_TAG) is StringTag tag) {
 					var value = FindConnectionGroup(tag.Value, true);
 					if (value != null) {
 						list.Add(value);
@@ -827,10 +827,10 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 				}
 			}
 
-			if (model.IterHasChild(nodeParam)) {
-				int i, count = model.IterNChildren(nodeParam);
+			if (model.IterHasChild(node)) {
+				int i, count = model.IterNChildren(node);
 				for (i = 0; i < count; i++) {
-					if (!model.IterNthChild(out TreeIter iter, nodeParam, i)) break;
+					if (!model.IterNthChild(out TreeIter iter, node, i)) break;
 					if (!(model.GetValue(iter, CONN_TREE_COLUMN_TAG) is Connection connection)) {
 						Connection[] groupConnections = GetGroupConnections(model, iter, includeConnectionGroup);
 						if (groupConnections.Length != 0) {
@@ -959,7 +959,7 @@ public class ConnectionTreeView : TreeView, ITreeConnectionSource {
 		}
 
 		private void SetNodeConnected(TreeIter node) {
-			ConnectionStore?.SetValue(node, 0, ImageResources.StatusConnectedSmall.ToPixbuf());
+			ConnectionStore?.SetValue(node, CONN_TREE_COLUMN_IMAGE, ImageResources.StatusConnectedSmall.ToPixbuf());
 		}
 
 		void ITreeConnectionSource.ExpandAll()
