@@ -51,7 +51,7 @@ namespace RemoteDesktopManager.Tests
         }
 
         [Fact]
-        public void Registries_ListTheDescriptorsOfTheFirstCommit()
+        public void Registries_ListTheirDescriptors()
         {
             Assert.Equal(new[] { typeof(TextPlainDocumentTypeDescriptor), typeof(TextRtfDocumentTypeDescriptor), typeof(VisioDocumentTypeDescriptor), typeof(WordDocumentTypeDescriptor) },
                 DocumentTypeService.Descriptors.Select(d => d.GetType()));
