@@ -28,10 +28,10 @@ namespace RemoteDesktopManager.Tests
 
         public LinkerFixture()
         {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
             Environment.SetEnvironmentVariable("RDM_HTTP_LINKER_PORT", port.ToString());
             Url = $"http://localhost:{port}/";
 
