@@ -29,7 +29,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             List<Connection> connections = (List<Connection>)data;
             StringBuilder sb = new StringBuilder();
-            ReportDescriptor.HtmlHeader(sb, title: Title, css: CssName, guid: ReportID);
+            ReportDescriptor.HtmlHeader(sb, title: Title, cssName: CssName, reportID: ReportID);
 
             HtmlH1(sb, Title, "Header" + ApplicationService.Descriptor.ApplicationTag);
 
