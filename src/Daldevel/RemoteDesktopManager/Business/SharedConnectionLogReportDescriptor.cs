@@ -23,7 +23,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             Category = ReportCategory.Activity;
             ExportInvisibleColumns = true;
             IsSecuritySupported = true;
-            base.CssName = "ReportAutoWrapCss";
+            CssName = "ReportAutoWrapCss";
         }
 
         public override bool IsVisible
