@@ -24,7 +24,8 @@ using Xunit;
 namespace RemoteDesktopManager.Tests
 {
     /// <summary>
-    /// Debian's sshd, run in the foreground on 127.0.0.1 and a free port, with a host key and a user key of its own.
+    /// Debian's sshd, run in the foreground on 127.0.0.1 and a free port, with a host key, a user key and a home of its own
+    /// (the machine user's ~/.bashrc, which may wait on a lock that a closed session left, is not run).
     /// </summary>
     public sealed class SshServer : IDisposable
     {
@@ -41,7 +42,7 @@ namespace RemoteDesktopManager.Tests
             File.Copy(KeyFile + ".pub", Path.Combine(Folder, "authorized_keys"));
             File.WriteAllText(Path.Combine(Folder, "sshd_config"), $"Port {Port}\nListenAddress 127.0.0.1\nHostKey {Folder}/host_key\n"
                 + $"AuthorizedKeysFile {Folder}/authorized_keys\nStrictModes no\nUsePAM no\nPidFile {Folder}/sshd.pid\nPermitRootLogin yes\n"
-                + "PrintMotd no\nPrintLastLog no\nForceCommand echo Welcome to the test sshd; exec bash -i\n");
+                + $"PrintMotd no\nPrintLastLog no\nSetEnv HOME={Folder}\nForceCommand echo Welcome to the test sshd; exec bash -i\n");
             process = Process.Start(new ProcessStartInfo("/usr/sbin/sshd", $"-D -e -f {Folder}/sshd_config") { UseShellExecute = false });
             for (var i = 0; i < 100 && !Accepts(Port); i++)
             {
