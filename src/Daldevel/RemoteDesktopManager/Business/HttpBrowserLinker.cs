@@ -1643,6 +1643,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 				if (httpThread != null)
 				{
 					httpThread.Abort();
+					httpThread.Join();
 					httpThread = null;
 				}
 			}
