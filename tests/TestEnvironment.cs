@@ -123,21 +123,29 @@ namespace RemoteDesktopManager.Tests
         }
 
         /// <summary>
-        /// Runs the GTK events for a while (timeouts included).
+        /// Runs the GTK events for a while (timeouts included) in a main loop, as the program does: other threads then hand
+        /// their GTK work to this one (ThreadManager.Invoke) rather than doing it on their own.
         /// </summary>
         public static void Pump(int milliseconds = 0)
         {
             var end = DateTime.Now.AddMilliseconds(milliseconds);
-            do
+            GLib.Idle.Add(() =>
             {
-                while (Application.EventsPending())
+                do
                 {
-                    Application.RunIteration();
-                }
+                    while (Application.EventsPending())
+                    {
+                        Application.RunIteration();
+                    }
 
-                System.Threading.Thread.Sleep(5);
-            }
-            while (DateTime.Now < end);
+                    System.Threading.Thread.Sleep(5);
+                }
+                while (DateTime.Now < end);
+
+                Application.Quit();
+                return false;
+            });
+            Application.Run();
         }
     }
 }
